@@ -45,7 +45,7 @@ namespace IonBall
             {
                 if (!m_Layers[i].StaticImage)
                 {
-                    if (e.TargetAxis == Axis.AXIS_X)
+                    if (e.TargetAxis == Axis.XAxis)
                     {
                         m_Layers[i].ScrollLayer(e.TargetAxis, e.Target, ScrollTimeHorizontal);
                     }

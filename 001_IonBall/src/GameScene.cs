@@ -191,7 +191,7 @@ namespace IonBall
         private void Manager_SequenceFinished(object sender, SceneManager.SequenceFinishedEventArgs e)
         {
             // Once the info plate entry sequence ends, the platform is reset and play begins.
-            if (e.SequenceKey == SequenceKey.InfoPlateEnter)
+            if (e.SequenceKey == SequenceKey.NewPlatform)
             {
                 m_Engine.ResetPlatform();
                 m_Mode = GameMode.Playing;
@@ -549,7 +549,7 @@ namespace IonBall
 
             // DimWalls brings in the energy bar. MutatorLost and MutatorReset scale it out again
             // when the platform's current mutator is DimWalls.
-            if (mutator.MutatorType == Mutator.DimWalls)
+            if (mutator.MutatorType == Mutator.EnergyBar)
             {
                 m_EnergyBarSequencer.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleInEnergyBar, true);
             }
@@ -566,7 +566,7 @@ namespace IonBall
 
             IBPlatform platform = e.Sender as IBPlatform;
 
-            if (platform.CurrentMutator == Mutator.DimWalls)
+            if (platform.CurrentMutator == Mutator.EnergyBar)
             {
                 m_EnergyBarSequencer.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleOutEnergyBar, true);
             }
@@ -585,7 +585,7 @@ namespace IonBall
         {
             IBPlatform platform = e.Sender as IBPlatform;
 
-            if (platform.CurrentMutator == Mutator.DimWalls)
+            if (platform.CurrentMutator == Mutator.EnergyBar)
             {
                 m_EnergyBarSequencer.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleOutEnergyBar, true);
             }
@@ -633,9 +633,9 @@ namespace IonBall
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">IBEventArgs.</param>
-        private void EventManager_BossHit(object sender, EventManager.IBEventArgs e)
+        private void EventManager_BossHit(object sender, EventManager.BossHitEventArgs e)
         {
-            AudioManager.PlaySound(SoundEffectType.BossHit);
+            m_ParticleSystem.Trigger(ParticleEffect.BossHit, e.HitPosition);
 
             IBBoss boss = e.Sender as IBBoss;
 
@@ -1009,7 +1009,7 @@ namespace IonBall
 
                                     collInnerReader.Close();
 
-                                    CompositeObjectPartInfo partInfo = new CompositeObjectPartInfo(partKey, parentIndex, collCircles, handleOffset, new Vector2(drawRegion.Width, drawRegion.Height), handle, weaponProjection, weaponRotationOffset,
+                                    CompositeObjectPartInfo partInfo = new CompositeObjectPartInfo(partKey, parentIndex, collCircles, handleOffset, 0, new Vector2(drawRegion.Width, drawRegion.Height), handle, weaponProjection, weaponRotationOffset,
                                                                                                    projectileSpeed, projectileTexture, minAngle, maxAngle, shielded);
 
                                     partInfos.Add(partInfo);
@@ -1408,7 +1408,7 @@ namespace IonBall
                     SpawnRate = 50
                 };
 
-                m_ParticleSystem.AddEmitterSet(ParticleEffect.LostBall, SoundEffectType.LifeLost, purpleCoreBrighterEmitter);
+                m_ParticleSystem.AddEmitterSet(ParticleEffect.LostBall, SoundEffectType.LostBall, purpleCoreBrighterEmitter);
             }
 
             #endregion
@@ -1509,7 +1509,7 @@ namespace IonBall
                 SpawnRate = 20
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.LevelComplete, 0, sparkFountain, spreadSparkFountain);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.IonBall, 0, sparkFountain, spreadSparkFountain);
 
             #endregion
 
@@ -1553,7 +1553,7 @@ namespace IonBall
                     SpawnRate = 36
                 };
 
-                m_ParticleSystem.AddEmitterSet(ParticleEffect.BrickHit, SoundEffectType.BrickSparks, sparkCoreEmitter, smallRegParticles);
+                m_ParticleSystem.AddEmitterSet(ParticleEffect.PlatformShield, SoundEffectType.PlatformShieldHit, sparkCoreEmitter, smallRegParticles);
             }
             #endregion
 
@@ -1615,7 +1615,7 @@ namespace IonBall
                 SpawnRate = 1
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.BrickDestroyed, SoundEffectType.BrickDestroyed, purpleCoreEmitterDest, gasEmitterDest, smallRegParticlesDest);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.BallSmashed, SoundEffectType.SmashBrick, purpleCoreEmitterDest, gasEmitterDest, smallRegParticlesDest);
 
             #endregion
 
@@ -1665,7 +1665,7 @@ namespace IonBall
                 SpawnRate = 36
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.BrickPoison, SoundEffectType.BrickPoison, redParticles, greenParticles);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.SecondChance, SoundEffectType.SecondChance, redParticles, greenParticles);
 
             #endregion
         }
@@ -1719,9 +1719,9 @@ namespace IonBall
             }
 
             m_ScoreFR = new FontRenderer(this, Manager.Fonts[SceneFont.Game_HudDigits], new Vector2(736, 338), m_Engine.Score.ToString("000000"), -22, -4f, new Rectangle(679, 326, 115, 23));
-            m_LivesFR = new FontRenderer(this, Manager.Fonts[SceneFont.Game_HudDigitsLarge], new Vector2(739, 415), m_Engine.Lives.ToString("0"), -25);
+            m_LivesFR = new FontRenderer(this, Manager.Fonts[SceneFont.Game_HudDigitsLarge], new Vector2(739, 415), m_Engine.Lives.ToString("0"), -25, 0);
             m_LevelFR = new FontRenderer(this, Manager.Fonts[SceneFont.Game_HudTVDigits], new Vector2(736, 74), m_Engine.Level.ToString("00"), -15, -1f);
-            m_ShieldFR = new FontRenderer(this, Manager.Fonts[SceneFont.Game_HudDigits], new Vector2(762, 405), m_Engine.Platform.Shields.ToString("0"), 0);
+            m_ShieldFR = new FontRenderer(this, Manager.Fonts[SceneFont.Game_HudDigits], new Vector2(762, 405), m_Engine.Platform.Shields.ToString("0"), 0, 0);
 
             // Create sequences.
             Sequencer.Initialise(@"Data\Sequencer_Info.xml");
@@ -1747,7 +1747,7 @@ namespace IonBall
 
             global::IonBall.Engine.EventManager.BossLevelStart += new EventHandler<EventArgs>(EventManager_BossLevelStart);
             global::IonBall.Engine.EventManager.BossDestructionSequence += new EventHandler<global::IonBall.Engine.EventManager.IBEventArgs>(EventManager_BossDestructionSequence);
-            global::IonBall.Engine.EventManager.BossHit += new EventHandler<global::IonBall.Engine.EventManager.IBEventArgs>(EventManager_BossHit);
+            global::IonBall.Engine.EventManager.BossHit += new EventHandler<global::IonBall.Engine.EventManager.BossHitEventArgs>(EventManager_BossHit);
             global::IonBall.Engine.EventManager.BossLevelCompleted += new EventHandler<global::IonBall.Engine.EventManager.IBEventArgs>(EventManager_BossLevelCompleted);
 
             global::IonBall.Engine.EventManager.ProjectileHitPlatformShield += new EventHandler<global::IonBall.Engine.EventManager.IBEventArgs>(EventManager_ProjectileHitPlatformShield);
@@ -1822,7 +1822,7 @@ namespace IonBall
 
             global::IonBall.Engine.EventManager.PlaySound -= new EventHandler<global::IonBall.Engine.EventManager.PlaySoundEventArgs>(EventManager_PlaySound);
 
-            global::IonBall.Engine.EventManager.BossHit -= new EventHandler<global::IonBall.Engine.EventManager.IBEventArgs>(EventManager_BossHit);
+            global::IonBall.Engine.EventManager.BossHit -= new EventHandler<global::IonBall.Engine.EventManager.BossHitEventArgs>(EventManager_BossHit);
 
             global::IonBall.Engine.EventManager.BossLevelStart -= new EventHandler<EventArgs>(EventManager_BossLevelStart);
             global::IonBall.Engine.EventManager.BossDestructionSequence -= new EventHandler<global::IonBall.Engine.EventManager.IBEventArgs>(EventManager_BossDestructionSequence);
@@ -1884,7 +1884,7 @@ namespace IonBall
                 Alpha = 0f,
                 ComponentColor = Vector3.Zero
             };
-            AddSceneItem(m_LevelName, globalDepth: 0.3f);
+            AddSceneItem(m_LevelName, drawOrder: 0.3f);
 
             // Platform
             m_PlatformShield = Content.Load<Texture2D>(@"Platform\PlatformShield");
@@ -1898,7 +1898,7 @@ namespace IonBall
             m_SpiderWeb = new Sprite(this, Content.Load<Texture2D>(@"Projectiles\SpiderWeb"), 112, 40, 16, 4, new Vector2(0.5f, 0.5f));
             m_SpiderWeb.SetAnimationProperties(32, true);
             m_SpiderWeb.Active = false;
-            AddSceneItem(m_SpiderWeb, globalDepth: 0.3f);
+            AddSceneItem(m_SpiderWeb, drawOrder: 0.3f);
 
             ProgressValue += 1;
 
@@ -1912,7 +1912,7 @@ namespace IonBall
 
             // With the platform at the top, the ray and spark HUD parts move to the platform's
             // base position, offset by -16, +7 and +12.
-            if (Global.GamePlatformPosition == PlatformPosition.Top)
+            if (Global.GamePlatformPosition == PlatformPosition.elevated)
             {
                 m_CompositeRenderer.SetPosition(CompositeType.HUD, "RayBlock", 0, new Vector2(0, IBGlobal.BasePlatformPos - 16));
                 m_CompositeRenderer.SetPosition(CompositeType.HUD, "Green_Ray", 0, new Vector2(32, IBGlobal.BasePlatformPos + 7));
@@ -1980,7 +1980,7 @@ namespace IonBall
                         EventManager.MovePlatformToTarget(input.TouchPosition.X - input.LastTouchPosition.X, PlatformMoveType.Slide);
                         // The background scroll follows the platform's normalised position after
                         // every move.
-                        Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.Platform.NormalPosition, Axis.XAxis));
+                        Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.Platform.NormalPosition, Axis.XAxis, false));
                     }
                     else
                     {
@@ -1996,8 +1996,8 @@ namespace IonBall
                 {
                     if (m_AccelerometerMoveValue != 0)
                     {
-                        EventManager.MovePlatformToTarget(m_AccelerometerMoveValue, PlatformMoveType.Tilt);
-                        Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.Platform.NormalPosition, Axis.XAxis));
+                        EventManager.MovePlatformToTarget(m_AccelerometerMoveValue, PlatformMoveType.Accelerometer);
+                        Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.Platform.NormalPosition, Axis.XAxis, false));
                     }
                 }
 
@@ -2011,7 +2011,7 @@ namespace IonBall
                 if (input.TouchPosition.Y >= Global.Resolution.Y * 0.65f)
                 {
                     EventManager.MovePlatformToTarget(input.TouchPosition.X, PlatformMoveType.Touch);
-                    Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.Platform.NormalPosition, Axis.XAxis));
+                    Manager.OnScrollGameBackground(new SceneManager.BGScrollEventArgs(m_Engine.Platform.NormalPosition, Axis.XAxis, false));
                 }
                 else
                 {
@@ -2036,7 +2036,7 @@ namespace IonBall
             }
 
             // Kick off the level if it's our first Update.
-            if (m_Mode == GameMode.Init)
+            if (m_Mode == GameMode.StartGame)
             {
                 // On the first uncovered update only, the background scrolls to the level's
                 // position. Manager_BackgroundFinishedScrolling then opens the shop or starts the

@@ -9,10 +9,36 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Phone;
 
 namespace IonBall
 {
+    /// <summary>
+    /// Settings and state shared by the scenes.
+    /// </summary>
+    public static class Global
+    {
+        /// <summary>
+        /// The screen's size: the phone's 800x480 landscape screen.
+        /// </summary>
+        public static Point Resolution = new Point(800, 480);
+
+        /// <summary>
+        /// Radii of the title menu wheel: how far the items stand from its centre.
+        /// </summary>
+        public static Vector2 MenuWheelProjection = new Vector2(150, 180);
+
+        public static SystemData GameData;
+        public static bool Continuing;
+        public static bool Loading;
+        public static bool NoBGSounds;
+        public static float StoredMediaVolume;
+
+        public static global::IonBall.Engine.Difficulty GameDifficulty;
+        public static global::IonBall.Engine.PlatformPosition GamePlatformPosition;
+        public static global::IonBall.Engine.AutoAssistLevel GameAssistLevel;
+        public static ControlMethod GameControlMethod;
+    }
+
     public class InputState
     {
         private const double TapTime = 0.2;

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
 using IonBall.Engine;
 using Microsoft.Devices;
-using Microsoft.Phone.Tasks;
 
 namespace IonBall
 {
@@ -127,7 +126,7 @@ namespace IonBall
                 // Manager_ExitMessageBoxConfirmed.
                 if (input.TouchPosition.X >= m_Quit.Bounds.Left && input.TouchPosition.X <= m_Quit.Bounds.Right &&
                     input.TouchPosition.Y >= m_Quit.Bounds.Top && input.TouchPosition.Y <= m_Quit.Bounds.Bottom)
-                    Manager.AddScene(new MessageBoxScene(Manager, "Are you sure you want to quit?", "Yes", "No"));
+                    Manager.AddScene(new MessageBoxScene(Manager, "Are you sure you want to quit?", new String[] { "Yes", "No" }));
 
                 if (input.TouchPosition.X >= m_MuteAmbient.Bounds.Left && input.TouchPosition.X <= m_MuteAmbient.Bounds.Right &&
                     input.TouchPosition.Y >= m_MuteAmbient.Bounds.Top && input.TouchPosition.Y <= m_MuteAmbient.Bounds.Bottom)

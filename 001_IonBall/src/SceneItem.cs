@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -184,5 +185,16 @@ namespace IonBall
       }
 
       #endregion
+   }
+
+   /// <summary>
+   /// Sorts scene items by draw order, lowest first, so higher orders draw on top.
+   /// </summary>
+   public class SceneItemDrawOrderCompare : IComparer<SceneItem>
+   {
+      public int Compare(SceneItem x, SceneItem y)
+      {
+         return x.DrawOrder.CompareTo(y.DrawOrder);
+      }
    }
 }

@@ -2,7 +2,7 @@ namespace IonBall
 {
     using System;
     using System.Collections.Generic;
-    using IonBall.Engine;
+    using global::IonBall.Engine;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

@@ -63,7 +63,8 @@ namespace IonBall
         SecondChance,
         TitleMenuButton,
         TitleBallSparks,
-        ExtraLife
+        ExtraLife,
+        BossHit
     }
 
     public enum SceneFont

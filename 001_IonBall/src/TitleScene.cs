@@ -11,12 +11,6 @@ using IonBall.Engine;
 namespace IonBall
 {
     /// <summary>
-    /// Order must match the m_Menus indexes used in TitleScene, such as 2 to 7 for the settings and
-    /// the saved sub index slots.
-    /// </summary>
-    internal enum TitleMenu { NewGame, ContinueGame, Difficulty, ControlMethod, PlatformPosition, AutoAssist, AmbienceVolume, EffectsVolume, CreditSequence, Quit }
-
-    /// <summary>
     /// Main title screen
     /// </summary>
     public class TitleScene : Scene
@@ -110,10 +104,10 @@ namespace IonBall
                 string[] subMenus = null;
                 switch (current)
                 {
-                    case TitleMenu.Difficulty: subMenus = FunctionHelper.GetNames(typeof(IonBall.Engine.Difficulty), true).ToArray(); break;
+                    case TitleMenu.Difficulty: subMenus = FunctionHelper.GetNames(typeof(global::IonBall.Engine.Difficulty), true).ToArray(); break;
                     case TitleMenu.ControlMethod: subMenus = FunctionHelper.GetNames(typeof(ControlMethod), true).ToArray(); break;
-                    case TitleMenu.PlatformPosition:subMenus = FunctionHelper.GetNames(typeof(IonBall.Engine.PlatformPosition), true).ToArray(); break;
-                    case TitleMenu.AutoAssist:subMenus = FunctionHelper.GetNames(typeof(IonBall.Engine.AutoAssistLevel), true).ToArray(); break;
+                    case TitleMenu.PlatformPosition:subMenus = FunctionHelper.GetNames(typeof(global::IonBall.Engine.PlatformPosition), true).ToArray(); break;
+                    case TitleMenu.AutoAssist:subMenus = FunctionHelper.GetNames(typeof(global::IonBall.Engine.AutoAssistLevel), true).ToArray(); break;
                     case TitleMenu.AmbienceVolume:
                     // Index 0, 1 and 2 map to volume 1, 0.45 and 0 in HandleInput.
                     case TitleMenu.EffectsVolume: subMenus = new string[] { "normal", "low", "off" }; break;
@@ -186,7 +180,7 @@ namespace IonBall
             bg.SpawnRate = 1;
             bg.Continuous = true;
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleMenuButton, SoundEffectType.Silence, mdbp, bg);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleMenuButton, SoundEffectType.None, mdbp, bg);
 
             // Two spark sets are added because two spark points are triggered below, one per
             // lightning side.
@@ -207,7 +201,7 @@ namespace IonBall
                 bs.SpawnRate = 1;
                 bs.SpawnTime = 0.05;
                 bs.Continuous = true;
-                m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleBallSparks, SoundEffectType.Silence, bs);
+                m_ParticleSystem.AddEmitterSet(ParticleEffect.TitleBallSparks, SoundEffectType.None, bs);
             }
         }
 
@@ -320,10 +314,10 @@ namespace IonBall
                 }
 
                 // Casts assume each sub menu list has the same order as its enum names.
-                Global.GameDifficulty = (IonBall.Engine.Difficulty)m_Menus[2].SubMenuIndex;
+                Global.GameDifficulty = (global::IonBall.Engine.Difficulty)m_Menus[2].SubMenuIndex;
                 Global.GameControlMethod = (ControlMethod)m_Menus[3].SubMenuIndex;
-                Global.GamePlatformPosition = (IonBall.Engine.PlatformPosition)m_Menus[4].SubMenuIndex;
-                Global.GameAssistLevel = (IonBall.Engine.AutoAssistLevel)m_Menus[5].SubMenuIndex;
+                Global.GamePlatformPosition = (global::IonBall.Engine.PlatformPosition)m_Menus[4].SubMenuIndex;
+                Global.GameAssistLevel = (global::IonBall.Engine.AutoAssistLevel)m_Menus[5].SubMenuIndex;
                 
                 AudioManager.SetMasterVolumes(musicLevel, fxLevel);
 

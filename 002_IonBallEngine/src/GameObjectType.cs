@@ -12,6 +12,7 @@ namespace IonBall.Engine
 		Hazard,
 		Boss,
 		Mutator,
-		Projectile
+		Projectile,
+		Particle
 	}
 }

@@ -212,7 +212,7 @@ namespace IonBall.Engine
                                 }
                                 else
                                 {
-                                    cmd.PositionX = CompositeSequenceCommand.NoValue;
+                                    cmd.PositionX = IBGlobal.NullPosition;
                                 }
                                 if (subReader.GetAttribute("positiony") != null)
                                 {
@@ -220,13 +220,13 @@ namespace IonBall.Engine
                                 }
                                 else
                                 {
-                                    cmd.PositionY = CompositeSequenceCommand.NoValue;
+                                    cmd.PositionY = IBGlobal.NullPosition;
                                 }
                             }
                             else if (cmdType == "positionrange")
                             {
                                 // random position
-                                float posX = CompositeSequenceCommand.NoValue, posY = CompositeSequenceCommand.NoValue;
+                                float posX = IBGlobal.NullPosition, posY = IBGlobal.NullPosition;
 
                                 if (subReader.GetAttribute("minpositionx") != null)
                                 {
@@ -238,8 +238,8 @@ namespace IonBall.Engine
                                 }
                                 cmd.PositionMin = new Vector2(posX, posY);
 
-                                posX = CompositeSequenceCommand.NoValue;
-                                posY = CompositeSequenceCommand.NoValue;
+                                posX = IBGlobal.NullPosition;
+                                posY = IBGlobal.NullPosition;
 
                                 if (subReader.GetAttribute("maxpositionx") != null)
                                 {
@@ -410,11 +410,11 @@ namespace IonBall.Engine
                         {
                             // set a random position
                             float posX = part.Position.X, posY = part.Position.Y;
-                            if (command.PositionMin.X != CompositeSequenceCommand.NoValue)
+                            if (command.PositionMin.X != IBGlobal.NullPosition)
                             {
                                 posX = RandomHelper.GetRandomFloat(command.PositionMin.X, command.PositionMax.X);
                             }
-                            if (command.PositionMin.Y != CompositeSequenceCommand.NoValue)
+                            if (command.PositionMin.Y != IBGlobal.NullPosition)
                             {
                                 posY = RandomHelper.GetRandomFloat(command.PositionMin.Y, command.PositionMax.Y);
                             }
@@ -480,8 +480,8 @@ namespace IonBall.Engine
                     if (command.CommandType == "position")
                     {
                         // position change
-                        Vector2 endPos = new Vector2(command.PositionX != CompositeSequenceCommand.NoValue ? command.PositionX : part.StoredPosition.X,
-                                                     command.PositionY != CompositeSequenceCommand.NoValue ? command.PositionY : part.StoredPosition.Y);
+                        Vector2 endPos = new Vector2(command.PositionX != IBGlobal.NullPosition ? command.PositionX : part.StoredPosition.X,
+                                                     command.PositionY != IBGlobal.NullPosition ? command.PositionY : part.StoredPosition.Y);
                         // Both control points sit on the ends of the curve, so the part moves from
                         // StoredPosition to the target along a straight line with eased timing.
                         part.Position = MathsHelper.GetBezier(part.StoredPosition, part.StoredPosition, endPos, endPos, (float)percent);

@@ -1,7 +1,6 @@
 #region Using Statements
 
 using Microsoft.Xna.Framework;
-using IonBall.Engine.Effects;
 using System.Collections.Generic;
 using System;
 using System.Xml;
@@ -73,13 +72,13 @@ namespace IonBall.Engine
         #endregion
         #region Constructor
 
-        public IBEngine(bool trialMode, Difficulty difficulty, AutoAssistLevel assistLevel)
+        public IBEngine(bool trialMode, Difficulty difficulty, PlatformPosition platformPosition, AutoAssistLevel assistLevel)
         {
             IBGlobal.TrialMode = trialMode;
             IBGlobal.GameDifficulty = difficulty;
             IBGlobal.GameAutoAssist = assistLevel;
-            IBGlobal.BasePlatformYPos = 660;
-            CollisionManager.EnergyBarPosition = 660;
+            IBGlobal.BasePlatformYPos = platformPosition == PlatformPosition.elevated ? 600 : 660;
+            CollisionManager.EnergyBarPosition = IBGlobal.BasePlatformYPos;
 
             float speedScale = 0.65f;
 

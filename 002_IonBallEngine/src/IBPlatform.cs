@@ -170,7 +170,7 @@ namespace IonBall.Engine
         #region internal
         internal void MovePlatform(PlatformMoveType moveType, float targetXPosition)
         {
-            if (moveType == PlatformMoveType.Simulate)
+            if (moveType == PlatformMoveType.Touch)
             {
                 SetMoveTarget(targetXPosition);
             }
