@@ -9,9 +9,9 @@ namespace IonBall
     {
         public static void Main()
         {
-            TouchPanel.EnableMouseTouchPoint = true;
             using (IonBall game = new IonBall())
             {
+                TouchPanel.EnableMouseTouchPoint = true;
                 game.Run();
             }
         }
