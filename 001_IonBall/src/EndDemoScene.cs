@@ -55,7 +55,7 @@ namespace IonBall
 
             // The Back button also enters this block. The hit test still uses the current touch
             // position.
-            if ( input.ScreenTouched || GamePad.GetState( PlayerIndex.One ).Buttons.Back == ButtonState.Pressed )
+            if ( input.ScreenTouched || input.BackClicked )
             {
                 Vector2 touchPoint = input.TouchPosition;
                 // selected is 1-based, so 0 means no button was hit. Edges count as inside.

@@ -61,7 +61,7 @@ namespace IonBall
             // Input only leaves the scene once the landscape has finished scrolling to exactly
             // 0.9, or on the hardware Back button at any time; a tap earlier in the sequence is
             // ignored.
-            if ((input.ScreenTouched && m_Layers[0].NormalY == 0.9f) || GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if ((input.ScreenTouched && m_Layers[0].NormalY == 0.9f) || input.BackClicked)
             {
                 LoadingScene.Load(Manager, true, new TitleScene(Manager));
             }

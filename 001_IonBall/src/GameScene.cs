@@ -1956,7 +1956,7 @@ namespace IonBall
                 return;
             }
 
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (input.BackClicked)
             {
                 Manager.AddScene(new PauseScene(Manager));
             }

@@ -18,9 +18,9 @@ namespace IonBall
     public static class Global
     {
         /// <summary>
-        /// The screen's size: the phone's 800x480 landscape screen.
+        /// The screen's size, which holds the engine's play area (65,24 to 989,744).
         /// </summary>
-        public static Point Resolution = new Point(800, 480);
+        public static Point Resolution = new Point(1024, 768);
 
         /// <summary>
         /// Radii of the title menu wheel: how far the items stand from its centre.
@@ -62,6 +62,8 @@ namespace IonBall
 
         GamePadState m_GamePadState;
         GamePadState m_LastGamePadState;
+        KeyboardState m_KeyboardState;
+        KeyboardState m_LastKeyboardState;
 
         public bool ScreenTapped
         {
@@ -189,16 +191,18 @@ namespace IonBall
 
             m_LastGamePadState = m_GamePadState;
             m_GamePadState = GamePad.GetState(PlayerIndex.One);
+            m_LastKeyboardState = m_KeyboardState;
+            m_KeyboardState = Keyboard.GetState();
 
-            // Back is reported for one frame only, on its Released-to-Pressed edge. Holding the
-            // button does not repeat.
+            // Back, or the Escape key, is reported for one frame only, on its Released-to-Pressed
+            // edge. Holding the button does not repeat.
             m_BackClicked = false;
 
             var buttons = m_GamePadState.Buttons;
 
-            if (buttons.Back == ButtonState.Pressed)
+            if (buttons.Back == ButtonState.Pressed || m_KeyboardState.IsKeyDown(Keys.Escape))
             {
-                if (m_LastGamePadState.Buttons.Back == ButtonState.Released)
+                if (m_LastGamePadState.Buttons.Back == ButtonState.Released && m_LastKeyboardState.IsKeyUp(Keys.Escape))
                 {
                     m_BackClicked = true;
                 }

@@ -21,6 +21,8 @@ namespace IonBall
         public IonBall()
         {
             graphics = new GraphicsDeviceManager(this);
+            graphics.PreferredBackBufferWidth = Global.Resolution.X;
+            graphics.PreferredBackBufferHeight = Global.Resolution.Y;
             Content.RootDirectory = "Content";
             // Fixed step of 30 updates per second; per frame times elsewhere take seconds from
             // this clock.
@@ -29,7 +31,8 @@ namespace IonBall
 
         protected override void Initialize()
         {
-            graphics.IsFullScreen = true;
+            // A window here; the phone ran full screen.
+            graphics.IsFullScreen = false;
             graphics.ApplyChanges();
 
             // Progress is saved whenever the game leaves the foreground, since the phone may end

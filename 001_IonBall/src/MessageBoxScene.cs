@@ -80,7 +80,7 @@ namespace IonBall
             }
 
             // Back cancels even in a one-button dialog.
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (input.BackClicked)
             {
                 Manager.OnExitMessageBoxCancelled(EventArgs.Empty);
                 ExitScene();

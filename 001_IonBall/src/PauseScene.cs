@@ -112,7 +112,7 @@ namespace IonBall
         public override void HandleInput(InputState input)
         {
             // The hardware Back button resumes the game, the same as tapping Resume.
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (input.BackClicked)
             {
                 ExitScene();
                 return;

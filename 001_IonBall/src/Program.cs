@@ -1,5 +1,3 @@
-using Microsoft.Xna.Framework.Input.Touch;
-
 namespace IonBall
 {
     /// <summary>
@@ -11,7 +9,7 @@ namespace IonBall
         {
             using (IonBall game = new IonBall())
             {
-                TouchPanel.EnableMouseTouchPoint = true;
+                game.Components.Add(new Microsoft.Phone.MouseTouchScreen(game));
                 game.Run();
             }
         }

@@ -127,7 +127,7 @@ namespace IonBall
         public override void HandleInput( InputState input )
         {
             // Back opens the pause scene, but touch handling below still runs this frame.
-            if ( GamePad.GetState( PlayerIndex.One ).Buttons.Back == ButtonState.Pressed )
+            if ( input.BackClicked )
             {
                 Manager.AddScene( new PauseScene( Manager ) );
             }

@@ -136,7 +136,7 @@ namespace IonBall
             CreateMenuItems();
 
             // Set saved sub menu values
-            for (int i = 2; i < 7; i++)
+            for (int i = 2; i < 8; i++)
             {
                 m_Menus[i].SubMenuIndex = Convert.ToInt32(Global.GameData.MenuSubIndexes[i]);
             }
@@ -281,7 +281,7 @@ namespace IonBall
             base.HandleInput(input);
 
             // Exit game
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (input.BackClicked)
             {
                 // Settings are saved before every exit path, so sub menu changes persist.
                 Global.GameData.SaveToFile();

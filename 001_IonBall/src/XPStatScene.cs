@@ -136,9 +136,7 @@ namespace IonBall
       {
          base.HandleInput(input);
 
-         // This reads the raw gamepad state rather than InputState. A Back press that is held
-         // therefore adds another pause scene on every frame it stays pressed.
-         if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+         if (input.BackClicked)
          {
             this.Manager.AddScene(new PauseScene(this.Manager));
          }

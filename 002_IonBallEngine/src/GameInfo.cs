@@ -157,6 +157,8 @@ namespace IonBall.Engine
 
 				m_XPTarget *= 2.5f;
 			}
+
+			EventManager.OnXPGained(EventArgs.Empty);
 		}
 	}
 }

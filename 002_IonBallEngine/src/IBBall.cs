@@ -223,6 +223,9 @@ namespace IonBall.Engine
 					// does not stay inside the obstacle and flip again next frame.
 					position.X = LastPosition.X;
 					m_Velocity.X = -(m_Velocity.X);
+
+					if (e.CollidedWith == null)
+						GameInfo.WallBounces++;
 				}
 			}
 			else
@@ -277,6 +280,10 @@ namespace IonBall.Engine
 						position.Y = Math.Min(CollisionManager.EnergyBarPosition-1, Position.Y);
 						
 						GameInfo.PlatformBounces++;
+					}
+					else if (e.CollidedWith == null)
+					{
+						GameInfo.WallBounces++;
 					}
 					
 					// Y speed is reset to the full maximum with its sign flipped, so slowdowns

@@ -144,7 +144,7 @@ namespace IonBall.Engine
             m_SequenceList = new List<SequenceListInfo>();
 
             // read the sequences from the file
-            XmlReader reader = XmlReader.Create(sequenceFile);
+            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(sequenceFile));
             while (reader.Read())
             {
                 // only look for startup elements

@@ -611,7 +611,7 @@ namespace IonBall.Engine
                             }
                             else if (checkBrick.BrickType == BrickType.DeathBlossom)
                             {
-                                DeathBlossom(brick);
+                                DeathBlossom(checkBrick);
                             }
                             DestroyBrick(checkBrick, true);
                         }
@@ -1350,7 +1350,7 @@ namespace IonBall.Engine
         {
             m_Levels = new List<LevelInfo>();
 
-            var reader = XmlReader.Create(levelMapsFile);
+            var reader = XmlReader.Create(TitleContainer.OpenStream(levelMapsFile));
 
             while (reader.Read())
             {
@@ -1689,6 +1689,10 @@ namespace IonBall.Engine
 
                 if (startComplete == true)
                 {
+                    // The bricks are only Active once sequenced in, which AssignMutators needs. The
+                    // editor has no mutators.
+                    if (!m_EditorMode)
+                        AssignMutators();
                     EventManager.OnLevelStarted(EventArgs.Empty);
                     m_Mode = GameMode.Playing;
                     IBGlobal.AllowWarping = true;

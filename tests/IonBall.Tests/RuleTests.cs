@@ -1,0 +1,172 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using IonBall.Engine;
+using Xunit;
+
+namespace IonBall.Tests
+{
+    /// <summary>
+    /// Issue 6: game rules whose parts must meet.
+    /// </summary>
+    public class RuleTests
+    {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
+        }
+
+        /// <summary>Starts a new game the way the title menu does and runs until its level is playing.</summary>
+        static IBEngine EnterPlay(GameRunner runner, out GameScene scene)
+        {
+            runner.RunUntil(() => runner.Top<TitleScene>() != null);
+            TitleScene title = runner.Top<TitleScene>();
+            typeof(TitleScene).GetMethod("LoadGame", Private).Invoke(title, null);
+
+            bool started = false;
+            EventHandler<EventArgs> onStarted = (s, e) => started = true;
+            EventManager.LevelStarted += onStarted;
+            try
+            {
+                runner.RunUntil(() => started, 3000);
+            }
+            finally
+            {
+                EventManager.LevelStarted -= onStarted;
+            }
+            scene = runner.Manager.Scenes.OfType<GameScene>().Single();
+            return Field<IBEngine>(scene, "m_Engine");
+        }
+
+        [Theory]
+        [InlineData(PlatformPosition.normal, 660)]
+        [InlineData(PlatformPosition.elevated, 600)]
+        public void PlatformAndEnergyBarSitAtTheChosenPosition(PlatformPosition position, int y)
+        {
+            new IBEngine(false, Difficulty.experienced, position, AutoAssistLevel.none);
+
+            Assert.Equal(y, IBGlobal.BasePlatformYPos);
+            Assert.Equal(y, CollisionManager.EnergyBarPosition);
+        }
+
+        [Fact]
+        public void AddingXPRaisesXPGained()
+        {
+            int raised = 0;
+            EventHandler<EventArgs> onXP = (s, e) => raised++;
+            EventManager.XPGained += onXP;
+            try
+            {
+                GameInfo.Reset();
+                GameInfo.AddXP(5);
+                GameInfo.AddXP(20);
+            }
+            finally
+            {
+                EventManager.XPGained -= onXP;
+            }
+            Assert.Equal(2, raised);
+        }
+
+        [Fact]
+        public void TitleMenuRestoresEverySavedSetting()
+        {
+            using (GameRunner runner = new GameRunner())
+            {
+                runner.RunUntil(() => runner.Top<TitleScene>() != null);
+                int[] saved = (int[])Global.GameData.MenuSubIndexes.Clone();
+                // Difficulty, ControlMethod, PlatformPosition, AutoAssist, AmbienceVolume, EffectsVolume.
+                int[] settings = { 2, 1, 1, 2, 1, 2 };
+                try
+                {
+                    for (int i = 0; i < settings.Length; i++)
+                        Global.GameData.MenuSubIndexes[i + 2] = settings[i];
+
+                    TitleScene title = new TitleScene(runner.Manager);
+                    runner.Manager.AddScene(title);
+
+                    MenuItem[] menus = Field<MenuItem[]>(title, "m_Menus");
+                    for (int i = 0; i < settings.Length; i++)
+                        Assert.Equal(settings[i], menus[i + 2].SubMenuIndex);
+                }
+                finally
+                {
+                    Global.GameData.MenuSubIndexes = saved;
+                }
+            }
+        }
+
+        [Fact]
+        public void LevelRulesMeetInPlay()
+        {
+            using (GameRunner runner = new GameRunner())
+            {
+                GameScene scene;
+                IBEngine engine = EnterPlay(runner, out scene);
+                var objects = Field<Dictionary<GameObjectType, List<IBObject>>>(engine, "m_GameObjects");
+                List<IBBrick> bricks = objects[GameObjectType.Brick].Cast<IBBrick>().ToList();
+                int breakable = bricks.Count(b => b.InUse && b.BrickType != BrickType.Eternal && b.BrickType != BrickType.Shield);
+
+                // Mutators are handed out when the level starts.
+                Assert.True(bricks.Count(b => b.Mutator != null) >= Math.Min(IBGlobal.MinMutators, breakable));
+
+                // Wall and platform bounces are both counted, and Skill XP is their ratio: 9 / 4 gives 50.
+                IBBall ball = (IBBall)objects[GameObjectType.Ball][0];
+                GameInfo.PlatformBounces = 0;
+                GameInfo.WallBounces = 0;
+                EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, true, false, null, 0));
+                EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, true, false, null, 2));
+                EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, false, true, null, 1));
+                EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, true, false, null, 0));
+                for (int i = 0; i < 9; i++)
+                {
+                    ball.SetStuckPositionOnPlatform(engine.Platform);
+                    EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs(ball, false, true, engine.Platform));
+                }
+                Assert.Equal(4, GameInfo.WallBounces);
+                Assert.Equal(9, GameInfo.PlatformBounces);
+                Assert.Equal(50, engine.SkillXP);
+
+                // An Ion-Ball chain that takes out a death-blossom neighbour fires its spikes from that neighbour.
+                IBBrick brick = bricks.First(b => b.Active && b.MapX < 7 && bricks[b.Index + 1].Active);
+                IBBrick neighbour = bricks[brick.Index + 1];
+                neighbour.SetupBrick("DeathBlossomBrick", BrickType.DeathBlossom);
+                while (IBEngine.ShopUpgrades[UpgradeType.IonBall].Level < 4)
+                    IBEngine.ShopUpgrades[UpgradeType.IonBall].AddLevel();
+                foreach (IBObject p in objects[GameObjectType.Projectile])
+                    p.Reset(false);
+                bool chained = false;
+                EventHandler<EventManager.IBEventArgs> onIonBall = (s, e) => chained = true;
+                EventManager.IonBall += onIonBall;
+                try
+                {
+                    MethodInfo ionBall = typeof(IBEngine).GetMethod("IonBall", Private);
+                    for (int i = 0; i < 100 && !chained; i++)
+                        ionBall.Invoke(engine, new object[] { brick });
+                }
+                finally
+                {
+                    EventManager.IonBall -= onIonBall;
+                }
+                Assert.True(chained);
+                List<IBProjectile> spikes = objects[GameObjectType.Projectile].Cast<IBProjectile>().Where(p => p.Active && p.ProjectileType == ProjectileType.DeathBlossom).ToList();
+                Assert.NotEmpty(spikes);
+                Assert.All(spikes, p => Assert.Equal(neighbour.Position, p.Position));
+
+                // Every effect the scene triggers has a set registered.
+                IDictionary sets = Field<IDictionary>(Field<ParticleSystem>(scene, "m_ParticleSystem"), "m_EmitterSets");
+                ParticleEffect[] triggered =
+                {
+                    ParticleEffect.PlatformShield, ParticleEffect.BallSmashed, ParticleEffect.IonBall, ParticleEffect.SecondChance,
+                    ParticleEffect.BossHit, ParticleEffect.LostBall, ParticleEffect.ExtraLife, ParticleEffect.HazardExplosion,
+                    ParticleEffect.BossExplosion, ParticleEffect.BulbSparksBlue, ParticleEffect.BulbSparksOrange
+                };
+                Assert.All(triggered, effect => Assert.True(sets.Contains(effect), effect + " is not registered"));
+            }
+        }
+    }
+}
