@@ -123,6 +123,7 @@ namespace IonBall.Tests
                     // Right.
                     reading.Invoke(scene, new object[] { accelerometer, new AccelerometerReadingEventArgs { Y = -0.5 } });
                     scene.HandleInput(new InputState());
+                    RunPlatform(engine, 1);
                     scene.HandleInput(new InputState());
                     RunPlatform(engine, 1);
                     Assert.Equal(551, engine.Platform.Position.X);

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using IonBall.Engine;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -36,8 +38,43 @@ namespace IonBall.Tests
             Assert.Fail("condition not reached in " + maxFrames + " frames");
         }
 
+        public const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
+        }
+
+        /// <summary>Starts a new game the way the title menu does and runs until its level is playing.</summary>
+        public IBEngine EnterPlay(out GameScene scene)
+        {
+            RunUntil(() => Top<TitleScene>() != null);
+            TitleScene title = Top<TitleScene>();
+            typeof(TitleScene).GetMethod("LoadGame", Private).Invoke(title, null);
+
+            bool started = false;
+            EventHandler<EventArgs> onStarted = (s, e) => started = true;
+            EventManager.LevelStarted += onStarted;
+            try
+            {
+                RunUntil(() => started, 3000);
+            }
+            finally
+            {
+                EventManager.LevelStarted -= onStarted;
+            }
+            scene = Manager.Scenes.OfType<GameScene>().Single();
+            return Field<IBEngine>(scene, "m_Engine");
+        }
+
+        /// <summary>Unloads the scenes as the game does on leaving them, so the engine's shared state is cleared.</summary>
         public void Dispose()
         {
+            if (Manager != null)
+            {
+                foreach (Scene scene in Manager.Scenes.ToArray())
+                    Manager.RemoveScene(scene);
+            }
             Game.Dispose();
         }
     }

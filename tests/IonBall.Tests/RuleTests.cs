@@ -13,35 +13,6 @@ namespace IonBall.Tests
     /// </summary>
     public class RuleTests
     {
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
-        }
-
-        /// <summary>Starts a new game the way the title menu does and runs until its level is playing.</summary>
-        static IBEngine EnterPlay(GameRunner runner, out GameScene scene)
-        {
-            runner.RunUntil(() => runner.Top<TitleScene>() != null);
-            TitleScene title = runner.Top<TitleScene>();
-            typeof(TitleScene).GetMethod("LoadGame", Private).Invoke(title, null);
-
-            bool started = false;
-            EventHandler<EventArgs> onStarted = (s, e) => started = true;
-            EventManager.LevelStarted += onStarted;
-            try
-            {
-                runner.RunUntil(() => started, 3000);
-            }
-            finally
-            {
-                EventManager.LevelStarted -= onStarted;
-            }
-            scene = runner.Manager.Scenes.OfType<GameScene>().Single();
-            return Field<IBEngine>(scene, "m_Engine");
-        }
-
         [Theory]
         [InlineData(PlatformPosition.normal, 660)]
         [InlineData(PlatformPosition.elevated, 600)]
@@ -89,7 +60,7 @@ namespace IonBall.Tests
                     TitleScene title = new TitleScene(runner.Manager);
                     runner.Manager.AddScene(title);
 
-                    MenuItem[] menus = Field<MenuItem[]>(title, "m_Menus");
+                    MenuItem[] menus = GameRunner.Field<MenuItem[]>(title, "m_Menus");
                     for (int i = 0; i < settings.Length; i++)
                         Assert.Equal(settings[i], menus[i + 2].SubMenuIndex);
                 }
@@ -106,8 +77,8 @@ namespace IonBall.Tests
             using (GameRunner runner = new GameRunner())
             {
                 GameScene scene;
-                IBEngine engine = EnterPlay(runner, out scene);
-                var objects = Field<Dictionary<GameObjectType, List<IBObject>>>(engine, "m_GameObjects");
+                IBEngine engine = runner.EnterPlay(out scene);
+                var objects = GameRunner.Field<Dictionary<GameObjectType, List<IBObject>>>(engine, "m_GameObjects");
                 List<IBBrick> bricks = objects[GameObjectType.Brick].Cast<IBBrick>().ToList();
                 int breakable = bricks.Count(b => b.InUse && b.BrickType != BrickType.Eternal && b.BrickType != BrickType.Shield);
 
@@ -144,7 +115,7 @@ namespace IonBall.Tests
                 EventManager.IonBall += onIonBall;
                 try
                 {
-                    MethodInfo ionBall = typeof(IBEngine).GetMethod("IonBall", Private);
+                    MethodInfo ionBall = typeof(IBEngine).GetMethod("IonBall", GameRunner.Private);
                     for (int i = 0; i < 100 && !chained; i++)
                         ionBall.Invoke(engine, new object[] { brick });
                 }
@@ -158,7 +129,7 @@ namespace IonBall.Tests
                 Assert.All(spikes, p => Assert.Equal(neighbour.Position, p.Position));
 
                 // Every effect the scene triggers has a set registered.
-                IDictionary sets = Field<IDictionary>(Field<ParticleSystem>(scene, "m_ParticleSystem"), "m_EmitterSets");
+                IDictionary sets = GameRunner.Field<IDictionary>(GameRunner.Field<ParticleSystem>(scene, "m_ParticleSystem"), "m_EmitterSets");
                 ParticleEffect[] triggered =
                 {
                     ParticleEffect.PlatformShield, ParticleEffect.BallSmashed, ParticleEffect.IonBall, ParticleEffect.SecondChance,
