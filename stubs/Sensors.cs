@@ -37,7 +37,18 @@ namespace Microsoft.Devices.Sensors
         public void Start()
         {
             State = SensorState.Ready;
-            m_Timer = new Timer(delegate { OnReading(Keyboard.GetState()); }, null, 20, 20);
+            m_Timer = new Timer(delegate
+            {
+                // The keys are read off the game's thread: a reading taken while the game changes
+                // its key list is dropped.
+                try
+                {
+                    OnReading(Keyboard.GetState());
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }, null, 20, 20);
         }
 
         public void Stop()

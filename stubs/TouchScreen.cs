@@ -15,6 +15,7 @@ namespace Microsoft.Phone
             null, new Type[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null);
 
         private bool m_Down;
+        private bool m_JustPressed;
 
         public MouseTouchScreen(Game game) : base(game)
         {
@@ -29,7 +30,11 @@ namespace Microsoft.Phone
             if (down || m_Down)
             {
                 TouchLocationState state = !down ? TouchLocationState.Released : (m_Down ? TouchLocationState.Moved : TouchLocationState.Pressed);
-                m_AddEvent.Invoke(null, new object[] { 1, state, new Vector2(mouse.X, mouse.Y), true });
+                // Nothing is sent the frame after a press: TouchPanel then ages the press into Moved
+                // with Pressed as its previous state, as the phone reports the first frame of a drag.
+                if (state != TouchLocationState.Moved || !m_JustPressed)
+                    m_AddEvent.Invoke(null, new object[] { 1, state, new Vector2(mouse.X, mouse.Y), true });
+                m_JustPressed = state == TouchLocationState.Pressed;
             }
             m_Down = down;
         }

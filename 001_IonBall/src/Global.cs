@@ -25,7 +25,7 @@ namespace IonBall
         /// <summary>
         /// Radii of the title menu wheel: how far the items stand from its centre.
         /// </summary>
-        public static Vector2 MenuWheelProjection = new Vector2(150, 180);
+        public static Vector2 MenuWheelProjection = new Vector2(150, 140);
 
         public static SystemData GameData;
         public static bool Continuing;

@@ -134,9 +134,13 @@ namespace IonBall
                         // The worker thread builds its GameTime from this sample, so it must be
                         // set before Start.
                         loadStartTime = gameTime;
-                        // Adding scenes and the Join below both run in this same Update call. The
-                        // thread animates while the new scenes are added and is stopped before
-                        // Update returns.
+                        // MonoGame draws only on the game thread, which the load below blocks, so
+                        // the cogs, bar and tip are drawn and shown once here before it starts.
+                        DrawLoadAnimation(gameTime);
+                        // Adding scenes and the Join below both run in this same Update call. On
+                        // the phone the thread animated while the new scenes were added; here its
+                        // first draw throws and ends the animation. It is stopped before Update
+                        // returns.
                         backgroundThread.Start();
                     }
                 }

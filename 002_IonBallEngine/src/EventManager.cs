@@ -556,19 +556,19 @@ namespace IonBall.Engine
         /// The xNormal value is passed through unchanged; no range check or normalisation happens
         /// here, so any meaning or bounds are left to the handler of ReleaseBalls.
         /// </summary>
-        public static void ReleaseBallsFromPlatform(float touchX, float platformX)
-        {
-            // A touch half the play area away from the platform, or more, sends the ball out at
-            // the full sideways speed; a touch on the platform sends it straight up.
-            ReleaseBallsFromPlatform(MathHelper.Clamp((touchX - platformX) / (IBGlobal.PlayArea.Width / 2), -1, 1));
-        }
-
         public static void ReleaseBallsFromPlatform(float xNormal)
         {
             if (ReleaseBalls != null)
             {
                 ReleaseBalls(null, new ReleaseBallsEventArgs(xNormal));
             }
+        }
+
+        public static void ReleaseBallsFromPlatform(float touchX, float platformX)
+        {
+            // A touch half the play area away from the platform, or more, sends the ball out at
+            // the full sideways speed; a touch on the platform sends it straight up.
+            ReleaseBallsFromPlatform(MathHelper.Clamp((touchX - platformX) / (IBGlobal.PlayArea.Width / 2), -1, 1));
         }
 
         /// <summary>
