@@ -12,7 +12,7 @@ namespace IonBall.Tests
     public class SequencerTests
     {
         [Fact]
-        public void LosingABallRunsTheNewPlatformSequenceAndPlayResumes()
+        public void LosingABallRunsTheNewPlatformSequenceAndTheLastLifeShowsGameOverUntilATap()
         {
             using (GameRunner runner = new GameRunner())
             {
@@ -29,6 +29,20 @@ namespace IonBall.Tests
 
                 Assert.Equal(lives - 1, engine.Lives);
                 Assert.Equal(new[] { SequenceKey.NewPlatform }, finished.FindAll(k => k == SequenceKey.NewPlatform));
+
+                // The last life shows the game-over text; once it has run, a tap returns to the title.
+                while (GameRunner.Field<GameMode>(scene, "m_Mode") != GameMode.GameOver)
+                {
+                    foreach (IBObject ball in engine.GameObjects[GameObjectType.Ball])
+                        ball.Active = false;
+                    runner.RunUntil(() => GameRunner.Field<GameMode>(scene, "m_Mode") != GameMode.Playing, 100);
+                    runner.RunUntil(() => GameRunner.Field<GameMode>(scene, "m_Mode") != GameMode.NewPlatform, 300);
+                }
+                runner.RunUntil(() => finished.Contains(SequenceKey.GameOver), 100);
+                InputState tap = new InputState();
+                typeof(InputState).GetField("m_ScreenTapped", GameRunner.Private).SetValue(tap, true);
+                scene.HandleInput(tap);
+                runner.RunUntil(() => runner.Top<TitleScene>() != null);
             }
         }
 
