@@ -328,6 +328,7 @@ namespace IonBall
         /// <param name="e">EventArgs.</param>
         private void EventManager_LevelFinished(object sender, EventArgs e)
         {
+            m_ParticleSystem.Stop(ParticleEffect.SecondChance);
             m_CompositeRenderer.SetRotation(CompositeType.HUD, "Mutator_TimerHand", 0, 0);
             // ResumeLevel stays on the level just finished. EventManager_BossLevelCompleted moves
             // it on to the next one.
@@ -1465,7 +1466,8 @@ namespace IonBall
 
             #region Brick Level Complete
 
-            // The two Continuous emitters make up the level-complete fountain.
+            // The two Continuous emitters make up the second chance fountain, which runs until the
+            // end of the level.
             Emitter sparkFountain = new Emitter(particles, 11, 40)
             {
                 Continuous = true,
@@ -1509,7 +1511,7 @@ namespace IonBall
                 SpawnRate = 20
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.IonBall, 0, sparkFountain, spreadSparkFountain);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.SecondChance, SoundEffectType.SecondChance, sparkFountain, spreadSparkFountain);
 
             #endregion
 
@@ -1665,7 +1667,7 @@ namespace IonBall
                 SpawnRate = 36
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.SecondChance, SoundEffectType.SecondChance, redParticles, greenParticles);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.IonBall, SoundEffectType.Buzz, redParticles, greenParticles);
 
             #endregion
         }
