@@ -16,11 +16,6 @@ namespace IonBall.Tests
     {
         private const double Frame = 1.0 / 30.0;
 
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-        }
-
         /// <summary>
         /// An editor engine in Playing mode, with a 100 pixel wide platform at the play area's
         /// centre (527) and ball 0 stuck on it.
@@ -36,7 +31,7 @@ namespace IonBall.Tests
             engine.SetObjectInfo("BallNormal", null, 16, 16, new Microsoft.Xna.Framework.Rectangle(0, 0, 16, 16), Microsoft.Xna.Framework.Vector2.Zero, 1, 1, false);
             FieldInfo levels = typeof(IBEngine).GetField("m_Levels", BindingFlags.NonPublic | BindingFlags.Instance);
             levels.SetValue(engine, Activator.CreateInstance(levels.FieldType));
-            SetField(engine, "m_Mode", global::IonBall.Engine.GameMode.Playing);
+            GameRunner.SetField(engine, "m_Mode", global::IonBall.Engine.GameMode.Playing);
             engine.ResetPlatform();
             Assert.Equal(527, engine.Platform.Position.X);
             return engine;
@@ -106,10 +101,10 @@ namespace IonBall.Tests
                 using (GameRunner runner = new GameRunner())
                 {
                     GameScene scene = new GameScene(new SceneManager(runner.Game));
-                    SetField(scene, "m_Engine", engine);
-                    SetField(scene, "m_Mode", global::IonBall.GameMode.Playing);
-                    SetField(scene, "m_Accelerometer", accelerometer);
-                    SetField(scene, "m_AccelerometerEnabled", true);
+                    GameRunner.SetField(scene, "m_Engine", engine);
+                    GameRunner.SetField(scene, "m_Mode", global::IonBall.GameMode.Playing);
+                    GameRunner.SetField(scene, "m_Accelerometer", accelerometer);
+                    GameRunner.SetField(scene, "m_AccelerometerEnabled", true);
                     Global.GameControlMethod = ControlMethod.tilt;
                     accelerometer.Start();
                     MethodInfo reading = typeof(GameScene).GetMethod("Accelerometer_ReadingChanged", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -45,6 +45,11 @@ namespace IonBall.Tests
             return (T)owner.GetType().GetField(name, Private).GetValue(owner);
         }
 
+        public static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, Private).SetValue(owner, value);
+        }
+
         /// <summary>Starts a new game the way the title menu does and runs until its level is playing.</summary>
         public IBEngine EnterPlay(out GameScene scene)
         {

@@ -16,7 +16,6 @@ namespace IonBall.Tests
     public class LevelTests : IClassFixture<LevelTests.TitleGame>
     {
         private const double Frame = 1.0 / 30.0;
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
         /// <summary>One game for the class, run to its title: a GameScene needs its graphics, fonts and sound.</summary>
         public sealed class TitleGame : IDisposable
@@ -53,7 +52,7 @@ namespace IonBall.Tests
             scene.LoadContent();
             try
             {
-                test((IBEngine)typeof(GameScene).GetField("m_Engine", Private).GetValue(scene));
+                test((IBEngine)typeof(GameScene).GetField("m_Engine", GameRunner.Private).GetValue(scene));
             }
             finally
             {
@@ -238,7 +237,7 @@ namespace IonBall.Tests
             Assert.All(XDocument.Load(Path.Combine(data, "UICompositeTexture_Info.xml")).Root.Elements("texture"),
                 t => Assert.True(File.Exists(Path.Combine(content, t.Attribute("name").Value + ".xnb")), t.Attribute("name").Value));
 
-            string[] bosses = (string[])typeof(IBEngine).GetField("BossTextureKeys", Private)
+            string[] bosses = (string[])typeof(IBEngine).GetField("BossTextureKeys", GameRunner.Private)
                 .GetValue(new IBEngine(true, Difficulty.beginner, PlatformPosition.normal, AutoAssistLevel.none));
             Assert.Equal(7, bosses.Length);
             foreach (string boss in bosses)

@@ -15,32 +15,20 @@ namespace IonBall.Tests
     /// </summary>
     public class SceneTests
     {
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
         private static readonly MethodInfo AddTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static,
             null, new Type[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null);
 
         private static T Get<T>(Type type, object owner, string name)
         {
-            return (T)type.GetField(name, Private).GetValue(owner);
-        }
-
-        private static T Get<T>(object owner, string name)
-        {
-            return Get<T>(owner.GetType(), owner, name);
-        }
-
-        private static void Set(object owner, string name, object value)
-        {
-            owner.GetType().GetField(name, Private).SetValue(owner, value);
+            return (T)type.GetField(name, GameRunner.Private).GetValue(owner);
         }
 
         /// <summary>An InputState with the given flag raised at a touch position.</summary>
         private static InputState Input(string flag, Vector2 position)
         {
             InputState input = new InputState();
-            Set(input, "m_TouchPosition", position);
-            Set(input, flag, true);
+            GameRunner.SetField(input, "m_TouchPosition", position);
+            GameRunner.SetField(input, flag, true);
             return input;
         }
 
@@ -90,7 +78,7 @@ namespace IonBall.Tests
             engine.DestroyAllBricks();
             runner.RunUntil(() => IsActive<XPStatScene>(runner), 3000);
             XPStatScene stats = runner.Top<XPStatScene>();
-            runner.RunUntil(() => Get<double>(stats, "m_TotalXPTimer") >= 2.5);
+            runner.RunUntil(() => GameRunner.Field<double>(stats, "m_TotalXPTimer") >= 2.5);
             return stats;
         }
 
@@ -110,19 +98,19 @@ namespace IonBall.Tests
                     for (int i = 0; i < 2; i++)
                     {
                         Drag(runner, new Vector2(600, 500), new Vector2(0, -40), 3);
-                        runner.RunUntil(() => Get<int>(title, "m_RotateWheelDir") == 0);
+                        runner.RunUntil(() => GameRunner.Field<int>(title, "m_RotateWheelDir") == 0);
                     }
-                    Assert.Equal((int)TitleMenu.Difficulty, Get<int>(title, "m_MenuIndex"));
+                    Assert.Equal((int)TitleMenu.Difficulty, GameRunner.Field<int>(title, "m_MenuIndex"));
 
                     // A drag to the right moves Difficulty on to its next value, kept for saving.
-                    int before = Get<MenuItem[]>(title, "m_Menus")[2].SubMenuIndex;
+                    int before = GameRunner.Field<MenuItem[]>(title, "m_Menus")[2].SubMenuIndex;
                     Drag(runner, new Vector2(500, 400), new Vector2(40, 0), 3);
                     int after = (before + 1) % 3;
-                    Assert.Equal(after, Get<MenuItem[]>(title, "m_Menus")[2].SubMenuIndex);
+                    Assert.Equal(after, GameRunner.Field<MenuItem[]>(title, "m_Menus")[2].SubMenuIndex);
                     Assert.Equal(after, Global.GameData.MenuSubIndexes[2]);
 
                     // Touching the centre ball applies the settings.
-                    Sprite ball = Get<Sprite>(title, "m_MenuBall");
+                    Sprite ball = GameRunner.Field<Sprite>(title, "m_MenuBall");
                     title.HandleInput(Input("m_ScreenTouched", ball.Position));
                     Assert.Equal((Difficulty)after, Global.GameDifficulty);
                 }
@@ -139,11 +127,11 @@ namespace IonBall.Tests
             using (GameRunner runner = new GameRunner())
             {
                 ShopScene shop = ContinueToShop(runner);
-                IBEngine engine = Get<IBEngine>(shop, "m_Engine");
+                IBEngine engine = GameRunner.Field<IBEngine>(shop, "m_Engine");
                 Assert.Equal(1, engine.Level);
 
-                ShopWindow window = Get<ShopWindow>(shop, "m_ItemsWindow");
-                IBUpgrade first = Get<List<ShopWindowItem>>(window, "m_WindowItems")[0].Upgrade;
+                ShopWindow window = GameRunner.Field<ShopWindow>(shop, "m_ItemsWindow");
+                IBUpgrade first = GameRunner.Field<List<ShopWindowItem>>(window, "m_WindowItems")[0].Upgrade;
                 shop.HandleInput(Input("m_ScreenTouched", AddButton(window)));
                 Assert.Equal(1, first.Level);
 
@@ -152,7 +140,7 @@ namespace IonBall.Tests
                 EventManager.LevelStarted += onStarted;
                 try
                 {
-                    shop.HandleInput(Input("m_ScreenTouched", Centre(Get<Rectangle[]>(shop, "m_Buttons")[0])));
+                    shop.HandleInput(Input("m_ScreenTouched", Centre(GameRunner.Field<Rectangle[]>(shop, "m_Buttons")[0])));
                     Assert.Equal(0, first.Level);
                     runner.RunUntil(() => started, 3000);
                 }
@@ -177,7 +165,7 @@ namespace IonBall.Tests
                     lastLevel = Global.GameData.LastLevel;
                     Global.GameData.LastLevel = 7;
                     ShopScene shop = ContinueToShop(runner);
-                    IBEngine engine = Get<IBEngine>(shop, "m_Engine");
+                    IBEngine engine = GameRunner.Field<IBEngine>(shop, "m_Engine");
                     Assert.Equal(7, engine.Level);
                     Assert.Equal(7 * 120, engine.XP);
                 }
@@ -203,11 +191,11 @@ namespace IonBall.Tests
                 PauseScene pause = Pause(runner, scene);
                 List<SceneItem> items = Get<List<SceneItem>>(typeof(Scene), pause, "m_SceneItems");
                 Assert.Contains(items.OfType<SpriteText>(), t => t.Text == "HiScore: " + Global.GameData.HiScore.ToString("000000"));
-                pause.HandleInput(Input("m_ScreenTapped", Centre(Get<SpriteText>(pause, "m_Resume"))));
+                pause.HandleInput(Input("m_ScreenTapped", Centre(GameRunner.Field<SpriteText>(pause, "m_Resume"))));
                 runner.RunUntil(() => runner.Top<GameScene>() != null);
 
                 pause = Pause(runner, scene);
-                SpriteText music = Get<SpriteText>(pause, "m_MuteAmbient");
+                SpriteText music = GameRunner.Field<SpriteText>(pause, "m_MuteAmbient");
                 bool muted = AudioManager.MasterAmbientMuted;
                 pause.HandleInput(Input("m_ScreenTapped", Centre(music)));
                 Assert.NotEqual(muted, AudioManager.MasterAmbientMuted);
@@ -217,10 +205,10 @@ namespace IonBall.Tests
                 // No keeps the pause menu; Yes loads the title.
                 for (int button = 1; button >= 0; button--)
                 {
-                    pause.HandleInput(Input("m_ScreenTapped", Centre(Get<SpriteText>(pause, "m_Quit"))));
+                    pause.HandleInput(Input("m_ScreenTapped", Centre(GameRunner.Field<SpriteText>(pause, "m_Quit"))));
                     runner.RunUntil(() => IsActive<MessageBoxScene>(runner));
                     MessageBoxScene box = runner.Top<MessageBoxScene>();
-                    box.HandleInput(Input("m_ScreenTouched", Centre(Get<SpriteText[]>(box, "m_ButtonTexts")[button])));
+                    box.HandleInput(Input("m_ScreenTouched", Centre(GameRunner.Field<SpriteText[]>(box, "m_ButtonTexts")[button])));
                     if (button == 1)
                         runner.RunUntil(() => IsActive<PauseScene>(runner));
                 }
@@ -247,22 +235,22 @@ namespace IonBall.Tests
                 XPStatScene stats = FinishLevel(runner, engine);
                 int gained = engine.XP - xp;
                 Assert.True(gained >= 100);
-                Assert.Equal("Total Experience Gained: " + gained, Get<SpriteText>(stats, "m_TotalXP").Text);
+                Assert.Equal("Total Experience Gained: " + gained, GameRunner.Field<SpriteText>(stats, "m_TotalXP").Text);
 
                 stats.HandleInput(Input("m_ScreenTouched", new Vector2(500, 400)));
                 runner.RunUntil(() => IsActive<ShopScene>(runner));
                 ShopScene shop = runner.Top<ShopScene>();
-                ShopWindow window = Get<ShopWindow>(shop, "m_ItemsWindow");
+                ShopWindow window = GameRunner.Field<ShopWindow>(shop, "m_ItemsWindow");
                 IBUpgrade chain = IBEngine.ShopUpgrades[UpgradeType.ChainReaction];
-                Vector2 buy = Centre(Get<Rectangle[]>(shop, "m_Buttons")[1]);
+                Vector2 buy = Centre(GameRunner.Field<Rectangle[]>(shop, "m_Buttons")[1]);
 
                 // A drag scrolls the rows.
                 InputState sweep = Input("m_ScreenSweeping", new Vector2(500, 300));
-                Set(sweep, "m_LastTouchPosition", new Vector2(500, 340));
+                GameRunner.SetField(sweep, "m_LastTouchPosition", new Vector2(500, 340));
                 shop.HandleInput(sweep);
                 Assert.Equal(-40, window.ScrollOffsetY);
                 sweep = Input("m_ScreenSweeping", new Vector2(500, 340));
-                Set(sweep, "m_LastTouchPosition", new Vector2(500, 300));
+                GameRunner.SetField(sweep, "m_LastTouchPosition", new Vector2(500, 300));
                 shop.HandleInput(sweep);
 
                 // Four levels of Chain Reaction cost 1000, more than the level gave: no sale.
@@ -315,7 +303,7 @@ namespace IonBall.Tests
                 runner.RunUntil(() => IsActive<EndDemoScene>(runner), 3000);
 
                 EndDemoScene demo = runner.Top<EndDemoScene>();
-                Rectangle[] buttons = Get<Rectangle[]>(demo, "m_Buttons");
+                Rectangle[] buttons = GameRunner.Field<Rectangle[]>(demo, "m_Buttons");
                 demo.HandleInput(Input("m_ScreenTouched", Centre(buttons[0])));
                 for (int i = 0; i < 10; i++)
                     runner.Game.RunOneFrame();
@@ -337,13 +325,13 @@ namespace IonBall.Tests
                 try
                 {
                     Global.GameData.GameHasBeenCompleted = false;
-                    Set(title, "m_MenuIndex", (int)TitleMenu.CreditSequence);
-                    Vector2 ball = Get<Sprite>(title, "m_MenuBall").Position;
+                    GameRunner.SetField(title, "m_MenuIndex", (int)TitleMenu.CreditSequence);
+                    Vector2 ball = GameRunner.Field<Sprite>(title, "m_MenuBall").Position;
                     title.HandleInput(Input("m_ScreenTouched", ball));
                     runner.RunUntil(() => IsActive<MessageBoxScene>(runner));
                     MessageBoxScene box = runner.Top<MessageBoxScene>();
-                    Assert.Equal("Complete game to unlock credit sequence", Get<SpriteText>(box, "m_Message").Text);
-                    box.HandleInput(Input("m_ScreenTouched", Centre(Get<SpriteText[]>(box, "m_ButtonTexts")[0])));
+                    Assert.Equal("Complete game to unlock credit sequence", GameRunner.Field<SpriteText>(box, "m_Message").Text);
+                    box.HandleInput(Input("m_ScreenTouched", Centre(GameRunner.Field<SpriteText[]>(box, "m_ButtonTexts")[0])));
                     runner.RunUntil(() => IsActive<TitleScene>(runner));
 
                     Global.GameData.GameHasBeenCompleted = true;
@@ -356,7 +344,7 @@ namespace IonBall.Tests
                     runner.Game.RunOneFrame();
                     Assert.Same(end, runner.Top<EndSequenceScene>());
 
-                    Get<BGLayer[]>(end, "m_Layers")[0].Update(60);
+                    GameRunner.Field<BGLayer[]>(end, "m_Layers")[0].Update(60);
                     end.HandleInput(Input("m_ScreenTouched", new Vector2(500, 400)));
                     runner.RunUntil(() => IsActive<TitleScene>(runner), 3000);
                 }
@@ -377,7 +365,7 @@ namespace IonBall.Tests
                 try
                 {
                     Global.GameData.HiScore = hiScore + 1234;
-                    typeof(Game).GetMethod("OnDeactivated", Private).Invoke(runner.Game, new object[] { runner.Game, EventArgs.Empty });
+                    typeof(Game).GetMethod("OnDeactivated", GameRunner.Private).Invoke(runner.Game, new object[] { runner.Game, EventArgs.Empty });
                     Assert.Equal(hiScore + 1234, SystemData.FromFile().HiScore);
                 }
                 finally
@@ -418,8 +406,8 @@ namespace IonBall.Tests
         private static ShopScene ContinueToShop(GameRunner runner)
         {
             TitleScene title = runner.Top<TitleScene>() ?? StartAtTitle(runner);
-            Set(title, "m_MenuIndex", (int)TitleMenu.ContinueGame);
-            title.HandleInput(Input("m_ScreenTouched", Get<Sprite>(title, "m_MenuBall").Position));
+            GameRunner.SetField(title, "m_MenuIndex", (int)TitleMenu.ContinueGame);
+            title.HandleInput(Input("m_ScreenTouched", GameRunner.Field<Sprite>(title, "m_MenuBall").Position));
             runner.RunUntil(() => IsActive<ShopScene>(runner), 3000);
             return runner.Top<ShopScene>();
         }
