@@ -95,7 +95,7 @@ namespace IonBall.Engine
                 IBObject colliderB = m_Colliders[i];
                 // An inactive collider stays in the list and is skipped here, because colliders
                 // are never removed.
-                if (colliderB.Active && colliderB != colliderA && !(colliderB is IBMutator) && !(colliderB is IBProjectile))
+                if (colliderB.Active && !(colliderB is IBMutator) && !(colliderB is IBProjectile))
                 {
                     if (colliderB is IComposite)
                     {

@@ -149,8 +149,8 @@ namespace IonBall.Engine
 			m_XP += xp;
 			m_XPPoints += xp;
 
-			// At most one XP level per call, and the target grows 2.5 times: 15, 37.5, 93.75.
-			if (m_XP >= m_XPTarget)
+			// Every XP level that one add crosses is counted, and the target grows 2.5 times each: 15, 37.5, 93.75.
+			while (m_XP >= m_XPTarget)
 			{
 				m_XP -= m_XPTarget;
 				m_XPLevel++;

@@ -12,7 +12,6 @@ namespace IonBall.Engine
 		Hazard,
 		Boss,
 		Mutator,
-		Projectile,
-		Particle
+		Projectile
 	}
 }

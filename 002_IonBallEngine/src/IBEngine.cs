@@ -1509,7 +1509,7 @@ namespace IonBall.Engine
             CollisionManager.Initialise();
             foreach (var gameObject in m_GameObjects)
             {
-                if (gameObject.Key != GameObjectType.Particle && gameObject.Value != null)
+                if (gameObject.Key != GameObjectType.Ball && gameObject.Value != null)
                 {
                     for (int i = 0; i < gameObject.Value.Count; i++)
                     {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using IonBall.Engine;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace IonBall.Tests
@@ -35,12 +36,39 @@ namespace IonBall.Tests
                 GameInfo.Reset();
                 GameInfo.AddXP(5);
                 GameInfo.AddXP(20);
+                // One add that crosses several XP levels counts each, leaving a fraction of the next.
+                GameInfo.AddXP(600);
             }
             finally
             {
                 EventManager.XPGained -= onXP;
             }
-            Assert.Equal(2, raised);
+            Assert.Equal(3, raised);
+            Assert.InRange(GameInfo.XPUnit, 0f, 0.999f);
+        }
+
+        [Fact]
+        public void ACaughtMultiBallSendsASecondBallAwayFromTheFirst()
+        {
+            using (GameRunner runner = new GameRunner())
+            {
+                GameScene scene;
+                IBEngine engine = runner.EnterPlay(out scene);
+                IBBall first = (IBBall)engine.Balls[0];
+                EventManager.ReleaseBallsFromPlatform(200, engine.Platform.Position.X);
+                runner.RunUntil(() => first.Position.Y < 550);
+
+                IBMutator mutator = (IBMutator)engine.GameObjects[GameObjectType.Mutator][0];
+                mutator.MutatorType = Mutator.MultiBall;
+                EventManager.OnMutatorCaught(new EventManager.IBEventArgs(mutator));
+                IBBall second = (IBBall)engine.Balls.Single(b => b != first && b.Active);
+                Vector2 start = second.Position;
+                for (int i = 0; i < 10; i++)
+                    runner.Game.RunOneFrame();
+                Assert.NotEqual(start, first.Position);
+                Assert.NotEqual(start, second.Position);
+                Assert.True(Vector2.Distance(first.Position, second.Position) > 20);
+            }
         }
 
         [Fact]

@@ -153,7 +153,7 @@ namespace IonBall.Tests
         }
 
         [Fact]
-        public void ContinueInTheFullGameResumesAtTheLastLevelWithItsXP()
+        public void ContinueInTheFullGameResumesAtTheLastLevelWithItsXPAndPlaysOnPastItsBoss()
         {
             int lastLevel = Global.GameData == null ? 1 : Global.GameData.LastLevel;
             Guide.IsTrialMode = false;
@@ -163,11 +163,48 @@ namespace IonBall.Tests
                 {
                     StartAtTitle(runner);
                     lastLevel = Global.GameData.LastLevel;
-                    Global.GameData.LastLevel = 7;
+                    Global.GameData.LastLevel = 5;
                     ShopScene shop = ContinueToShop(runner);
                     IBEngine engine = GameRunner.Field<IBEngine>(shop, "m_Engine");
-                    Assert.Equal(7, engine.Level);
-                    Assert.Equal(7 * 120, engine.XP);
+                    Assert.Equal(5, engine.Level);
+                    Assert.Equal(5 * 120, engine.XP);
+
+                    // Level 5 and the boss after it: each XP add lights at most the 15 bulbs of the row.
+                    GameScene scene = runner.Manager.Scenes.OfType<GameScene>().Single();
+                    Func<bool> bulbsInRow = () => GameRunner.Field<int>(scene, "m_TargetBulbIndex") <= 15;
+                    bool started = false;
+                    EventHandler<EventArgs> onStarted = (s, e) => started = true;
+                    EventManager.LevelStarted += onStarted;
+                    try
+                    {
+                        for (int level = 0; level < 2; level++)
+                        {
+                            started = false;
+                            shop.HandleInput(Input("m_ScreenTouched", Centre(GameRunner.Field<Rectangle[]>(shop, "m_Buttons")[0])));
+                            runner.RunUntil(() => started, 3000);
+                            if (level == 0)
+                            {
+                                FinishLevel(runner, engine).HandleInput(Input("m_ScreenTouched", new Vector2(500, 400)));
+                                runner.RunUntil(() => IsActive<ShopScene>(runner) && bulbsInRow(), 3000);
+                                shop = runner.Top<ShopScene>();
+                            }
+                        }
+                    }
+                    finally
+                    {
+                        EventManager.LevelStarted -= onStarted;
+                    }
+                    Assert.Equal("'Forsaker'", engine.BossName);
+                    IBBoss boss = (IBBoss)engine.GameObjects[GameObjectType.Boss][GameInfo.BossIndex];
+                    Assert.True(boss.Active);
+                    for (int hits = 0; boss.Active; hits++)
+                    {
+                        Assert.True(hits < 40, "the boss outlasted 40 hits");
+                        EventManager.OnBallCollided(new EventManager.BallCollisionEventArgs((IBBall)engine.Balls[0], false, true, boss, -1, 0));
+                        runner.RunUntil(() => !boss.IsHit && bulbsInRow(), 30);
+                    }
+                    runner.RunUntil(() => !bulbsInRow() || IsActive<XPStatScene>(runner), 3000);
+                    Assert.True(bulbsInRow());
                 }
             }
             finally
