@@ -55,21 +55,26 @@ namespace IonBall.Tests
         {
             RunUntil(() => Top<TitleScene>() != null);
             TitleScene title = Top<TitleScene>();
-            typeof(TitleScene).GetMethod("LoadGame", Private).Invoke(title, null);
+            RunUntilLevelStarted(() => typeof(TitleScene).GetMethod("LoadGame", Private).Invoke(title, null));
+            scene = Manager.Scenes.OfType<GameScene>().Single();
+            return Field<IBEngine>(scene, "m_Engine");
+        }
 
+        /// <summary>Does what starts a level and runs frames until the engine raises LevelStarted.</summary>
+        public void RunUntilLevelStarted(Action start)
+        {
             bool started = false;
             EventHandler<EventArgs> onStarted = (s, e) => started = true;
             EventManager.LevelStarted += onStarted;
             try
             {
+                start();
                 RunUntil(() => started, 3000);
             }
             finally
             {
                 EventManager.LevelStarted -= onStarted;
             }
-            scene = Manager.Scenes.OfType<GameScene>().Single();
-            return Field<IBEngine>(scene, "m_Engine");
         }
 
         /// <summary>Unloads the scenes as the game does on leaving them, so the engine's shared state is cleared.</summary>

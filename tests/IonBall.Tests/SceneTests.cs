@@ -135,19 +135,11 @@ namespace IonBall.Tests
                 shop.HandleInput(Input("m_ScreenTouched", AddButton(window)));
                 Assert.Equal(1, first.Level);
 
-                bool started = false;
-                EventHandler<EventArgs> onStarted = (s, e) => started = true;
-                EventManager.LevelStarted += onStarted;
-                try
+                runner.RunUntilLevelStarted(() =>
                 {
                     shop.HandleInput(Input("m_ScreenTouched", Centre(GameRunner.Field<Rectangle[]>(shop, "m_Buttons")[0])));
                     Assert.Equal(0, first.Level);
-                    runner.RunUntil(() => started, 3000);
-                }
-                finally
-                {
-                    EventManager.LevelStarted -= onStarted;
-                }
+                });
                 Assert.Equal(1, engine.Level);
             }
         }
@@ -172,28 +164,12 @@ namespace IonBall.Tests
                     // Level 5 and the boss after it: each XP add lights at most the 15 bulbs of the row.
                     GameScene scene = runner.Manager.Scenes.OfType<GameScene>().Single();
                     Func<bool> bulbsInRow = () => GameRunner.Field<int>(scene, "m_TargetBulbIndex") <= 15;
-                    bool started = false;
-                    EventHandler<EventArgs> onStarted = (s, e) => started = true;
-                    EventManager.LevelStarted += onStarted;
-                    try
-                    {
-                        for (int level = 0; level < 2; level++)
-                        {
-                            started = false;
-                            shop.HandleInput(Input("m_ScreenTouched", Centre(GameRunner.Field<Rectangle[]>(shop, "m_Buttons")[0])));
-                            runner.RunUntil(() => started, 3000);
-                            if (level == 0)
-                            {
-                                FinishLevel(runner, engine).HandleInput(Input("m_ScreenTouched", new Vector2(500, 400)));
-                                runner.RunUntil(() => IsActive<ShopScene>(runner) && bulbsInRow(), 3000);
-                                shop = runner.Top<ShopScene>();
-                            }
-                        }
-                    }
-                    finally
-                    {
-                        EventManager.LevelStarted -= onStarted;
-                    }
+                    Action leaveShop = () => runner.Top<ShopScene>().HandleInput(
+                        Input("m_ScreenTouched", Centre(GameRunner.Field<Rectangle[]>(runner.Top<ShopScene>(), "m_Buttons")[0])));
+                    runner.RunUntilLevelStarted(leaveShop);
+                    FinishLevel(runner, engine).HandleInput(Input("m_ScreenTouched", new Vector2(500, 400)));
+                    runner.RunUntil(() => IsActive<ShopScene>(runner) && bulbsInRow(), 3000);
+                    runner.RunUntilLevelStarted(leaveShop);
                     Assert.Equal("'Forsaker'", engine.BossName);
                     IBBoss boss = (IBBoss)engine.GameObjects[GameObjectType.Boss][GameInfo.BossIndex];
                     Assert.True(boss.Active);
@@ -304,18 +280,7 @@ namespace IonBall.Tests
                     shop.HandleInput(Input("m_ScreenTouched", AddButton(window) + new Vector2(0, 67)));
                 Assert.Equal(75, window.TotalCost);
 
-                bool started = false;
-                EventHandler<EventArgs> onStarted = (s, e) => started = true;
-                EventManager.LevelStarted += onStarted;
-                try
-                {
-                    shop.HandleInput(Input("m_ScreenTouched", buy));
-                    runner.RunUntil(() => started, 3000);
-                }
-                finally
-                {
-                    EventManager.LevelStarted -= onStarted;
-                }
+                runner.RunUntilLevelStarted(() => shop.HandleInput(Input("m_ScreenTouched", buy)));
                 Assert.Equal(2, engine.Level);
                 Assert.Equal(xp + gained - 75, engine.XP);
                 Assert.Equal(1, IBEngine.ShopUpgrades[UpgradeType.ChainReaction].Level);
