@@ -80,21 +80,21 @@ namespace IonBall
         {
             if (m_MasterAmbientMuted)
             {
-                // Unmuting only restores the master value; layers keep the zero volume set while
-                // muted until something else resets their volume.
                 m_MasterAmbientVolume = m_LastMasterAmbientVolume;
             }
             else
             {
                 m_LastMasterAmbientVolume = m_MasterAmbientVolume;
                 m_MasterAmbientVolume = 0f;
-                foreach (KeyValuePair<SoundLayerSetType, List<SoundLayer>> pair in m_LayerSets)
+            }
+            // Layers are set to full volume under the new master: silent while muted, and back to
+            // the restored master when unmuted.
+            foreach (KeyValuePair<SoundLayerSetType, List<SoundLayer>> pair in m_LayerSets)
+            {
+                for (int j = 0; j < pair.Value.Count; j++)
                 {
-                    for (int j = 0; j < pair.Value.Count; j++)
-                    {
-                        pair.Value[j].SetVolume(m_MasterAmbientVolume);
-                        pair.Value[j].SetSongsMasterVolume();
-                    }
+                    pair.Value[j].SetVolume(1f);
+                    pair.Value[j].SetSongsMasterVolume();
                 }
             }
             m_MasterAmbientMuted = !m_MasterAmbientMuted;
@@ -130,9 +130,8 @@ namespace IonBall
 
         public static void PlaySound(SoundEffectType effectType, float pitch)
         {
-            // Here the master volume is applied twice, once as the volume argument and again
-            // inside the overload, so 0.5 master plays at 0.25.
-            PlaySound(effectType, pitch, 1f * AudioManager.MasterEffectsVolume);
+            // The overload applies the master volume.
+            PlaySound(effectType, pitch, 1f);
         }
 
         public static void PlaySound(SoundEffectType effectType, float pitch, float volume)
@@ -147,7 +146,7 @@ namespace IonBall
             SoundEffectType effect = (SoundEffectType)System.Enum.Parse(typeof(SoundEffectType), soundName, true);
             if (m_SoundEffects.ContainsKey(effect))
             {
-                PlaySound(effect, 0f, 1f * AudioManager.MasterEffectsVolume);
+                PlaySound(effect, 0f, 1f);
             }
         }
 

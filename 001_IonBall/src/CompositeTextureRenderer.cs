@@ -51,7 +51,7 @@ namespace IonBall
             m_CompositeTextureInfos = new Dictionary<string, Dictionary<string, CompositeTexturePart>>();
 
             // Our XmlReader object
-            XmlReader xmlReader = XmlReader.Create(TitleContainer.OpenStream(file));
+            using XmlReader xmlReader = XmlReader.Create(TitleContainer.OpenStream(file), new XmlReaderSettings { CloseInput = true });
 
             // While there are still nodes to read
             while (xmlReader.Read())
@@ -171,7 +171,7 @@ namespace IonBall
                                     string infoElement = infoReader.Name;
 
                                     // Make sure it's a composite part that we're reading
-                                    if (infoElement.ToLower() == "drawinfo")
+                                    if (infoReader.NodeType == XmlNodeType.Element && infoElement.ToLower() == "drawinfo")
                                     {
                                         // Get the position in the world where this part should be rendered
                                         string[] renderPosition = infoReader.GetAttribute("position").Split(seperators);
@@ -236,8 +236,6 @@ namespace IonBall
 
                 } // End if the element is a standard element
             }
-            // The stream from TitleContainer is not wrapped in using, so an exception while
-            // parsing leaves the reader open.
             xmlReader.Close();
         }
 

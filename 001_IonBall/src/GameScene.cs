@@ -790,7 +790,7 @@ namespace IonBall
             m_CompositeTextures = new Dictionary<string, GameObjectCompositeTextureInfo>();
             int progressCount = 0;
 
-            System.Xml.XmlReader reader = System.Xml.XmlReader.Create(TitleContainer.OpenStream(@"Data\ObjectTexture_Info.xml"));
+            using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(TitleContainer.OpenStream(@"Data\ObjectTexture_Info.xml"), new System.Xml.XmlReaderSettings { CloseInput = true });
 
             while (reader.Read())
             {

@@ -1011,10 +1011,9 @@ namespace IonBall
             batch.Begin();
 
             // Fraction of the scroll range covered, mapped onto a 294-pixel track. When the list
-            // fits the window m_ScrollMin stays 0, so this is 0/0 and gives NaN in float
-            // arithmetic.
-            float scrollSlotOffset = 294 * ((float)Math.Abs(ScrollOffsetY) / Math.Abs(m_ScrollMin));
-            Vector2 scrollerPosition = new Vector2(m_ShopScene.Position.X + 565, 60 + scrollSlotOffset);
+            // fits the window m_ScrollMin stays 0 and the scroller stays at the top.
+            float scrollSlotOffset = m_ScrollMin == 0 ? 0 : 294 * ((float)Math.Abs(ScrollOffsetY) / Math.Abs(m_ScrollMin));
+            Vector2 scrollerPosition = new Vector2(565, 60 + scrollSlotOffset);
             batch.Draw(m_Scroller, m_ShopScene.Position + m_ShopScene.ShopPosition + scrollerPosition, null, Color.White, 0, new Vector2((int)(m_Scroller.Width / 2), (int)(m_Scroller.Height / 2)), 1.0f, SpriteEffects.None, 1.0f);
 
             batch.End();

@@ -43,9 +43,9 @@ namespace IonBall
 
         void IonBall_Deactivated(object sender, EventArgs e)
         {
-            // Global.GameData is set only in SetupGame, so this relies on setup having run before
-            // the first deactivation.
-            Global.GameData.SaveToFile();
+            // Global.GameData is set only in SetupGame; before that there is nothing to save.
+            if (Global.GameData != null)
+                Global.GameData.SaveToFile();
         }
 
         void SetupGame()

@@ -208,8 +208,8 @@ namespace IonBall
 
         /// <summary>
         /// Turns Stopwatch ticks into TimeSpan ticks. With Frequency at 1,000,000 and a delta of
-        /// 33,000, that is 330,000 ticks, or 33 ms. Total time is counted from the start of the
-        /// load, not accumulated.
+        /// 33,000, that is 330,000 ticks, or 33 ms. Total time grows by each delta from the start
+        /// of the load.
         /// </summary>
         private GameTime GetGameTime(ref long lastTime)
         {
@@ -225,7 +225,8 @@ namespace IonBall
             // Update the game time based on the last global update time sample.
             var gameTime = loadStartTime.TotalGameTime + elapsedTime;
 
-            return new GameTime(gameTime, elapsedTime);
+            loadStartTime = new GameTime(gameTime, elapsedTime);
+            return loadStartTime;
         }
 
         /// <summary>

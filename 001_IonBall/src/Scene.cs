@@ -107,6 +107,7 @@ namespace IonBall
 
          // Unload all content.
          m_Content.Unload();
+         m_Batch.Dispose();
       }
 
       /// <summary>

@@ -69,7 +69,7 @@ namespace IonBall
         /// </summary>
         public static void Initialise(string file)
         {
-            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(file));
+            using XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(file), new XmlReaderSettings { CloseInput = true });
             List<SequencerInfo> steps = null;
 
             while (reader.Read())

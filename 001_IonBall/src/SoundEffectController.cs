@@ -103,13 +103,14 @@ namespace IonBall
       {
          if (m_IsSong)
          {
-            if (MediaPlayer.GameHasControl)
-               MediaPlayer.Volume = volume;
+            // Only the song that is playing owns the shared player volume, so a song fading out
+            // does not silence the one fading in.
+            if (MediaPlayer.GameHasControl && MediaPlayer.Queue.ActiveSong == m_Song)
+               MediaPlayer.Volume = volume * AudioManager.MasterAmbientVolume;
          }
          else
          {
-            // Sounds are scaled by the master volume here. Update has already applied the master
-            // volume, so faded sounds get it twice: a master of 0.5 gives 0.25 at full fade.
+            // Songs and sounds are both scaled by the master volume here, and only here.
             m_Instance.Volume = volume * AudioManager.MasterAmbientVolume;
          }
       }
@@ -139,7 +140,7 @@ namespace IonBall
             if (r == 1) m_FadeTime = 0;
 
             // Update volume only if in game ownership.
-            this.SetVolume((m_FadeDirection == FadeDirection.Out ? 1 - r : r) * AudioManager.MasterAmbientVolume);
+            this.SetVolume(m_FadeDirection == FadeDirection.Out ? 1 - r : r);
          }
       }
 

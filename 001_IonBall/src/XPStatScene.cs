@@ -72,7 +72,7 @@ namespace IonBall
          float vPos;
 
          // Create all levelXP items.
-         vPos = ((float)Global.Resolution.Y - ((float)Global.Resolution.Y - blockHeight)) / 2;
+         vPos = ((float)Global.Resolution.Y - blockHeight) / 2;
          SpriteText lblLevelXP = new SpriteText(this, headingFont, "Level Experience:", false, new Vector2(headingLeft, vPos), diff, headingScale);
          this.AddSceneItem(lblLevelXP, 0.2f);
          SpriteText levelXPValue = new SpriteText(this, headingFont, m_LevelXP.ToString("000"), false, new Vector2(headingRight, vPos), diff, headingScale);

@@ -97,7 +97,7 @@ namespace IonBall.Engine
             // offset angle
             m_RotationOffset = (float)Math.Atan2(handleOffset.Y, handleOffset.X);
             // projection
-            m_Projection = Math.Max(Math.Abs(handleOffset.X),Math.Abs(handleOffset.Y));
+            m_Projection = handleOffset.Length();
             m_Shielded = shielded;
         }
         #endregion

@@ -144,7 +144,7 @@ namespace IonBall.Engine
             m_SequenceList = new List<SequenceListInfo>();
 
             // read the sequences from the file
-            XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(sequenceFile));
+            using XmlReader reader = XmlReader.Create(TitleContainer.OpenStream(sequenceFile), new XmlReaderSettings { CloseInput = true });
             while (reader.Read())
             {
                 // only look for startup elements
@@ -265,7 +265,7 @@ namespace IonBall.Engine
                                 // rotate
                                 int rotate = int.Parse(subReader.GetAttribute("rotation"));                                
                                 // Rotations in the file are in degrees and are stored in radians,
-                                // but rotaterange keeps its bounds as read.
+                                // as the rotaterange bounds are by their setters.
                                 cmd.SelectedRotation = MathHelper.ToRadians(rotate);
                             }
                             else if (cmdType == "rotaterange")
@@ -373,7 +373,7 @@ namespace IonBall.Engine
         private void FireWeaponR(string rotation)
         {
             // fire a projectile overriding the current settings for angle to fire
-            float rot = float.Parse(rotation);
+            float rot = float.Parse(rotation, System.Globalization.CultureInfo.InvariantCulture);
             CompositeObjectPartData part = m_PartDatas[m_CurrentPartKey];
 
             // calculate the position for the projectile to be fired from            
@@ -597,6 +597,10 @@ namespace IonBall.Engine
             {
                 // reset the starting command sequence
                 m_SequenceIndex = 0;
+                // a new play starts with full hit points and no hit under way
+                m_HitPoints = m_BaseHitPoints;
+                m_Hit = false;
+                m_UseAltTexture = false;
                 // Every sequence is made ready again, but a run-once sequence disabled in the list
                 // stays disabled.
                 for (int i = 0; i < m_SequenceList.Count; i++)

@@ -221,10 +221,7 @@ namespace IonBall.Engine
                     {
                         TextureKey = "BrickExplode";
                     }
-                    if (!noSound)
-                    {
-                        EventManager.OnBrickHit(new EventManager.BrickHitEventArgs(true, noSound));
-                    }
+                    EventManager.OnBrickHit(new EventManager.BrickHitEventArgs(true, noSound));
                     RunAnimation(false);
                     if (m_Mutator != null)
                     {
@@ -462,7 +459,7 @@ namespace IonBall.Engine
 
             // The step grows with hoverT and flips direction every HoverTime, so the brick drifts
             // up and down about its start point.
-            position.Y += (0.125f * (float)hoverT) * m_HoverDir;
+            m_Offset.Y += (0.125f * (float)hoverT) * m_HoverDir;
 
             if (hoverT == 1.0)
             {

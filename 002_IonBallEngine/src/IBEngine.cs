@@ -566,7 +566,7 @@ namespace IonBall.Engine
             for (int i = 0; i < bricks.Count; i++)
             {
                 var b = bricks[i] as IBBrick;
-                if (b.BrickType == BrickType.Eternal)
+                if (b.BrickType == BrickType.Eternal && b.Active)
                 {
                     DestroyBrick(b, true);
                 }
@@ -630,11 +630,11 @@ namespace IonBall.Engine
                 m_ProjectileIndex = 0;
             }
 
-            // A round-robin search starts just after the last slot used. It does not wrap back to
-            // the slots before m_ProjectileIndex, so when those later slots are all busy the shot
-            // is dropped.
-            for (int i = m_ProjectileIndex; i < projectiles.Count; i++)
+            // A round-robin search starts just after the last slot used and wraps back to the
+            // slots before it, so a shot is dropped only when every slot is busy.
+            for (int n = 0; n < projectiles.Count; n++)
             {
+                int i = (m_ProjectileIndex + n) % projectiles.Count;
                 var p = projectiles[i] as IBProjectile;
                 if (p.Active == false)
                 {
@@ -1350,7 +1350,7 @@ namespace IonBall.Engine
         {
             m_Levels = new List<LevelInfo>();
 
-            var reader = XmlReader.Create(TitleContainer.OpenStream(levelMapsFile));
+            using var reader = XmlReader.Create(TitleContainer.OpenStream(levelMapsFile), new XmlReaderSettings { CloseInput = true });
 
             while (reader.Read())
             {

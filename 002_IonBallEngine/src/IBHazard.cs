@@ -128,12 +128,12 @@ namespace IonBall.Engine
             position = new Vector2(-100.0f, -100.0f);
             if (activated)
             {
-                // Rectangle takes x, y, width and height, so the last two values are used as a
-                // width and a height, not a right and bottom edge.
+                // Rectangle takes x, y, width and height: the width keeps half a hazard clear of
+                // each side wall, and HazardMaxYPos is the height.
                 m_Bounds = new Rectangle(
                     IBGlobal.PlayArea.Left + ObjectInfo.CellWidth / 2,
                     IBGlobal.PlayArea.Top + ObjectInfo.CellHeight / 2,
-                    IBGlobal.PlayArea.Right - ObjectInfo.CellWidth,
+                    IBGlobal.PlayArea.Width - ObjectInfo.CellWidth,
                     (int)IBGlobal.HazardMaxYPos);
 
                 ResetHazard(true);

@@ -84,7 +84,7 @@ namespace IonBall.Engine
         }
 
         /// <summary>
-        /// Whether this object is enabled (e.g. is active and not fading)
+        /// Whether this object is enabled (active, or inactive and still fading out)
         /// </summary>
         public bool Enabled
         {

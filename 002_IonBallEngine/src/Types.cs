@@ -110,7 +110,7 @@ namespace IonBall.Engine
             {
                 int[] chainReactionPercent = { 0, 30, 50, 75, 100 };
                 // Stored as percentages, so level 2 gives 25, which is shown as "25.0% growth".
-                float[] airActivationModifier = { 1.0f, 0.125f * 100, 0.25f * 100, 0.375f * 100, 0.5f * 100 };
+                float[] airActivationModifier = { 0.0f, 0.125f * 100, 0.25f * 100, 0.375f * 100, 0.5f * 100 };
                 // Stored as fractions, which ModificationDescription multiplies by 100. For
                 // example, 0.12 is shown as 12%.
                 float[] forceBallModifier = { 0.0f, 0.05f, 0.12f, 0.22f, 0.38f };

@@ -208,6 +208,11 @@ namespace IonBall.Tests
                     Run(engine, () => demoFinished, 300);
                     // The game scene hands over to the end-of-demo scene through a loading scene.
                     m_Runner.RunUntil(() => m_Runner.Top<EndDemoScene>() != null);
+
+                    // Reset for another play, the boss has all its hit points and no hit under way.
+                    boss.Reset(true);
+                    Assert.Equal(1f, boss.UnitHitPoints);
+                    Assert.False(boss.IsHit);
                 }
                 finally
                 {

@@ -138,9 +138,11 @@ namespace IonBall.Tests
                     IBEngine.ShopUpgrades[UpgradeType.IonBall].AddLevel();
                 foreach (IBObject p in objects[GameObjectType.Projectile])
                     p.Reset(false);
-                bool chained = false;
+                bool chained = false, silentSmash = false;
                 EventHandler<EventManager.IBEventArgs> onIonBall = (s, e) => chained = true;
+                EventHandler<EventManager.BrickHitEventArgs> onBrickHit = (s, e) => silentSmash |= e.Smashed && e.NoSound;
                 EventManager.IonBall += onIonBall;
+                EventManager.BrickHit += onBrickHit;
                 try
                 {
                     MethodInfo ionBall = typeof(IBEngine).GetMethod("IonBall", GameRunner.Private);
@@ -150,11 +152,19 @@ namespace IonBall.Tests
                 finally
                 {
                     EventManager.IonBall -= onIonBall;
+                    EventManager.BrickHit -= onBrickHit;
                 }
                 Assert.True(chained);
+                // The neighbour smashed without a sound is still reported to the scene.
+                Assert.True(silentSmash);
                 List<IBProjectile> spikes = objects[GameObjectType.Projectile].Cast<IBProjectile>().Where(p => p.Active && p.ProjectileType == ProjectileType.DeathBlossom).ToList();
                 Assert.NotEmpty(spikes);
                 Assert.All(spikes, p => Assert.Equal(neighbour.Position, p.Position));
+
+                // A hazard roams within the play area's walls.
+                IBHazard hazard = (IBHazard)objects[GameObjectType.Hazard][0];
+                hazard.Activate("Hazard1");
+                Assert.InRange(GameRunner.Field<Rectangle>(hazard, "m_Bounds").Right, IBGlobal.PlayArea.Left, IBGlobal.PlayArea.Right);
 
                 // Every effect the scene triggers has a set registered.
                 IDictionary sets = GameRunner.Field<IDictionary>(GameRunner.Field<ParticleSystem>(scene, "m_ParticleSystem"), "m_EmitterSets");

@@ -200,6 +200,8 @@ namespace IonBall.Tests
                 StartAtTitle(runner);
                 GameScene scene;
                 runner.EnterPlay(out scene);
+                // Music set to low on the title.
+                AudioManager.SetMasterVolumes(0.45f, AudioManager.MasterEffectsVolume);
 
                 PauseScene pause = Pause(runner, scene);
                 List<SceneItem> items = Get<List<SceneItem>>(typeof(Scene), pause, "m_SceneItems");
@@ -214,6 +216,14 @@ namespace IonBall.Tests
                 Assert.NotEqual(muted, AudioManager.MasterAmbientMuted);
                 Assert.Equal("Mute Music: (" + (muted ? "Off" : "On") + ")", music.Text);
                 pause.HandleInput(Input("m_ScreenTapped", Centre(music)));
+
+                // Unmuted, the level's ambience plays at the music volume again, and a fade ends there too.
+                List<SoundEffectController> ambience = ((Dictionary<SoundLayerSetType, List<SoundLayer>>)typeof(AudioManager).GetField("m_LayerSets", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[SoundLayerSetType.LevelAmbient]
+                    .SelectMany(layer => GameRunner.Field<List<SoundEffectController>>(layer, "m_Controllers")).ToList();
+                Assert.All(ambience, sound => Assert.Equal(AudioManager.MasterAmbientVolume, sound.Volume, 3));
+                ambience[0].Fade(FadeDirection.In, 0);
+                ambience[0].Update(0.1);
+                Assert.Equal(AudioManager.MasterAmbientVolume, ambience[0].Volume, 3);
 
                 // No keeps the pause menu; Yes loads the title.
                 for (int button = 1; button >= 0; button--)
@@ -249,6 +259,11 @@ namespace IonBall.Tests
                 int gained = engine.XP - xp;
                 Assert.True(gained >= 100);
                 Assert.Equal("Total Experience Gained: " + gained, GameRunner.Field<SpriteText>(stats, "m_TotalXP").Text);
+                // The four stat rows are centred on the screen.
+                List<SpriteText> rows = Get<List<SceneItem>>(typeof(Scene), stats, "m_SceneItems").OfType<SpriteText>().ToList();
+                float first = rows.Single(t => t.Text == "Level Experience:").Position.Y;
+                float second = rows.Single(t => t.Text == "Perfect Round Bonus:").Position.Y;
+                Assert.Equal(Global.Resolution.Y / 2f, first + 2 * (second - first), 1);
 
                 stats.HandleInput(Input("m_ScreenTouched", new Vector2(500, 400)));
                 runner.RunUntil(() => IsActive<ShopScene>(runner));
@@ -362,12 +377,18 @@ namespace IonBall.Tests
         {
             using (GameRunner runner = new GameRunner())
             {
+                // Leaving in the first frames, before setup has loaded the saved data, does not end the game.
+                MethodInfo deactivated = typeof(Game).GetMethod("OnDeactivated", GameRunner.Private);
+                runner.Game.RunOneFrame();
+                Global.GameData = null;
+                deactivated.Invoke(runner.Game, new object[] { runner.Game, EventArgs.Empty });
+
                 StartAtTitle(runner);
                 int hiScore = Global.GameData.HiScore;
                 try
                 {
                     Global.GameData.HiScore = hiScore + 1234;
-                    typeof(Game).GetMethod("OnDeactivated", GameRunner.Private).Invoke(runner.Game, new object[] { runner.Game, EventArgs.Empty });
+                    deactivated.Invoke(runner.Game, new object[] { runner.Game, EventArgs.Empty });
                     Assert.Equal(hiScore + 1234, SystemData.FromFile().HiScore);
                 }
                 finally

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using IonBall.Engine;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -88,6 +89,20 @@ namespace IonBall.Tests
                 sequencer.ExecuteSequence(CompositeType.HUD, SequenceKey.DimRightWall);
                 sequencer.Update(1);
                 Assert.Equal(new[] { SequenceKey.LightOrangeBulb, SequenceKey.ExtinguishOrangeBulb, SequenceKey.LightLeftWall }, finished);
+
+                // A drawinfo written with its own closing tag reads as one drawn place.
+                string closedTags = Path.Combine(AppContext.BaseDirectory, "Data", "ClosedTags_Info.xml");
+                File.WriteAllText(closedTags, "<composites><texture name=\"HUD\"><part key=\"OrangeBulb\" bounds=\"0,0,16,16\">"
+                    + "<drawinfo position=\"20,150\"></drawinfo><drawinfo position=\"20,180\"></drawinfo></part></texture></composites>");
+                try
+                {
+                    CompositeTextureRenderer closed = new CompositeTextureRenderer(scene, @"Data\ClosedTags_Info.xml");
+                    Assert.Equal(new Vector2(20, 180), closed.GetDrawInfo(CompositeType.HUD, "OrangeBulb", 1).Position);
+                }
+                finally
+                {
+                    File.Delete(closedTags);
+                }
             }
         }
     }
