@@ -64,7 +64,7 @@ namespace IonBall
             }
             m_MaxParticles = budget;
             // Rotation and scale pivot on the cell centre, (64, 64).
-            m_Origin = new Vector2((float)(m_DrawRegion.Width / 2), (float)(m_DrawRegion.Height / 2));
+            m_Origin = new Vector2(m_DrawRegion.Width / 2, m_DrawRegion.Height / 2);
         }
 
         public bool Active
@@ -353,7 +353,7 @@ namespace IonBall
 
         private double GetLifespan()
         {
-            return m_ParticleLifespan * (double)RandomHelper.GetRandomFloat(minVariant, maxVariant);
+            return m_ParticleLifespan * RandomHelper.GetRandomFloat(minVariant, maxVariant);
         }
 
         /// <summary>
@@ -415,7 +415,7 @@ namespace IonBall
 
         public void Update(double elapsed)
         {
-            int num = 0;
+            int activeCount = 0;
             for (int i = 0; i < m_Particles.Count; i++)
             {
                 if (m_Particles[i].Active)
@@ -426,7 +426,7 @@ namespace IonBall
                     {
                         m_InactiveParticles.Enqueue(m_Particles[i]);
                     }
-                    num++;
+                    activeCount++;
                 }
             }
             // A continuous emitter that is not stopping keeps Active true even with no live
@@ -449,7 +449,7 @@ namespace IonBall
                     return;
                 }
             }
-            else if (num == 0)
+            else if (activeCount == 0)
             {
                 m_Active = false;
             }
@@ -466,7 +466,7 @@ namespace IonBall
                 if (particle.Active)
                 {
                     Color color = new Color(particle.Colour);
-                    batch.Draw(m_Texture, particle.Position, new Rectangle?(m_DrawRegion), color, particle.Rotation, m_Origin, particle.Scale, SpriteEffects.None, 1f);
+                    batch.Draw(m_Texture, particle.Position, m_DrawRegion, color, particle.Rotation, m_Origin, particle.Scale, SpriteEffects.None, 1f);
                 }
             }
             batch.End();

@@ -70,8 +70,8 @@ namespace IonBall
         public override void LoadContent()
         {
             Song endSeqSong = Content.Load<Song>("Audio/EndSequenceMusic");
-            SoundLayer endSeqSong1 = new SoundLayer(false, 99, 99, 0, new Song[]{endSeqSong});
-            AudioManager.AddLayerSet(SoundLayerSetType.EndSequence, endSeqSong1);
+            SoundLayer endSeqLayer = new SoundLayer(false, 99, 99, 0, new Song[]{endSeqSong});
+            AudioManager.AddLayerSet(SoundLayerSetType.EndSequence, endSeqLayer);
             if (!Global.NoBGSounds)
             {
                 AudioManager.PlayLayerSet(SoundLayerSetType.EndSequence);

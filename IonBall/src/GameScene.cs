@@ -548,8 +548,8 @@ namespace IonBall
 
             IBMutator mutator = e.Sender as IBMutator;
 
-            // DimWalls brings in the energy bar. MutatorLost and MutatorReset scale it out again
-            // when the platform's current mutator is DimWalls.
+            // EnergyBar brings in the energy bar. MutatorLost and MutatorReset scale it out again
+            // when the platform's current mutator is EnergyBar.
             if (mutator.MutatorType == Mutator.EnergyBar)
             {
                 m_EnergyBarSequencer.ExecuteSequence(CompositeType.HUD, SequenceKey.ScaleInEnergyBar, true);
@@ -669,7 +669,7 @@ namespace IonBall
 
             // LastLevel only grows and is never raised past 35 here, because level 35 itself does
             // not update it. ResumeLevel always moves on to the next level.
-            if (m_Engine.Level + 1 > Global.GameData.LastLevel && m_Engine.Level < 35)
+            if (m_Engine.Level + 1 > Global.GameData.LastLevel && m_Engine.Level < IBGlobal.TotalLevels)
             {
                 Global.GameData.LastLevel = m_Engine.Level + 1;
             }
@@ -1285,7 +1285,7 @@ namespace IonBall
                 SpawnRate = 18
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.BulbSparksBlue, 0, blueBallSmallSparks);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.BulbSparksBlue, SoundEffectType.None, blueBallSmallSparks);
 
             #endregion
 
@@ -1314,7 +1314,7 @@ namespace IonBall
                 SpawnRate = 60
             };
 
-            m_ParticleSystem.AddEmitterSet(ParticleEffect.BulbSparksOrange, 0, redBallSmallSparks);
+            m_ParticleSystem.AddEmitterSet(ParticleEffect.BulbSparksOrange, SoundEffectType.None, redBallSmallSparks);
 
             #endregion
 
@@ -2154,7 +2154,7 @@ namespace IonBall
                 {
                     // Past level 35 the game counts as completed, and the end sequence replaces
                     // the stat screen.
-                    if (m_Engine.Level > 35)
+                    if (m_Engine.Level > IBGlobal.TotalLevels)
                     {
                         Global.GameData.GameHasBeenCompleted = true;
                         LoadingScene.Load(Manager, true, new EndSequenceScene(Manager));
@@ -2235,9 +2235,9 @@ namespace IonBall
                                 {
                                     // The shield overlay fades as the hit wears off, so
                                     // UnitHitTime 0.25 draws it at 0.75.
-                                    float hitTime = (float)(1f - (gameObject as IBPlatform).UnitHitTime);
+                                    float shieldAlpha = 1f - (gameObject as IBPlatform).UnitHitTime;
 
-                                    Batch.Draw(m_PlatformShield, gameObject.Position, null, new Color(hitTime, hitTime, hitTime, hitTime),
+                                    Batch.Draw(m_PlatformShield, gameObject.Position, null, new Color(shieldAlpha, shieldAlpha, shieldAlpha, shieldAlpha),
                                                      0, new Vector2(80f, 45f), 1f, SpriteEffects.None, 1f);
                                 }
                             }
@@ -2253,8 +2253,8 @@ namespace IonBall
 
             if (m_Engine.Platform.CurrentMutator != Mutator.None)
             {
-                // Icons are looked up by mutator name plus "Icon", so DimWalls uses
-                // "DimWallsIcon". Each mutator other than None needs that key in
+                // Icons are looked up by mutator name plus "Icon", so EnergyBar uses
+                // "EnergyBarIcon". Each mutator other than None needs that key in
                 // ObjectTexture_Info.xml, or the lookup throws.
                 GameObjectTextureInfo mutatorIconTextureInfo = m_Textures[Enum.GetName(typeof(Mutator), m_Engine.Platform.CurrentMutator) + "Icon"];
 

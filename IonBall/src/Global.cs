@@ -874,14 +874,14 @@ namespace IonBall
 
         int GetTotalCost()
         {
-            int i = 0;
+            int total = 0;
 
-            for (int d = 0; d < m_WindowItems.Count; d++)
+            for (int i = 0; i < m_WindowItems.Count; i++)
             {
-                i += m_WindowItems[d].Upgrade.PurchaseCost;
+                total += m_WindowItems[i].Upgrade.PurchaseCost;
             }
 
-            return i;
+            return total;
         }
 
         public void PurchaseUpgrades()
@@ -985,9 +985,9 @@ namespace IonBall
             m_WindowBounds.X = m_BaseWindowBounds.Left + (int)m_ShopScene.Position.X;
             m_WindowBounds.Y = m_BaseWindowBounds.Top + (int)m_ShopScene.Position.Y;
             m_ScissorBounds = m_WindowBounds;
-            m_ScissorBounds.X = (int)MathHelper.Clamp(m_ScissorBounds.X, 0, Global.Resolution.X);
+            m_ScissorBounds.X = MathHelper.Clamp(m_ScissorBounds.X, 0, Global.Resolution.X);
             m_ScissorBounds.Width = Math.Min(m_ScissorBounds.Width, Global.Resolution.X - m_ScissorBounds.X);
-            m_ScissorBounds.Y = (int)MathHelper.Clamp(m_ScissorBounds.Y, 0, Global.Resolution.Y);
+            m_ScissorBounds.Y = MathHelper.Clamp(m_ScissorBounds.Y, 0, Global.Resolution.Y);
             m_ScissorBounds.Height = Math.Min(m_ScissorBounds.Height, Global.Resolution.Y - m_ScissorBounds.Y);
             
             m_TotalFR.Update(elapsed);
@@ -1012,9 +1012,9 @@ namespace IonBall
 
             // Fraction of the scroll range covered, mapped onto a 294-pixel track. When the list
             // fits the window m_ScrollMin stays 0 and the scroller stays at the top.
-            float scrollSlotOffset = m_ScrollMin == 0 ? 0 : 294 * ((float)Math.Abs(ScrollOffsetY) / Math.Abs(m_ScrollMin));
+            float scrollSlotOffset = m_ScrollMin == 0 ? 0 : 294 * (Math.Abs(ScrollOffsetY) / Math.Abs(m_ScrollMin));
             Vector2 scrollerPosition = new Vector2(565, 60 + scrollSlotOffset);
-            batch.Draw(m_Scroller, m_ShopScene.Position + m_ShopScene.ShopPosition + scrollerPosition, null, Color.White, 0, new Vector2((int)(m_Scroller.Width / 2), (int)(m_Scroller.Height / 2)), 1.0f, SpriteEffects.None, 1.0f);
+            batch.Draw(m_Scroller, m_ShopScene.Position + m_ShopScene.ShopPosition + scrollerPosition, null, Color.White, 0, new Vector2(m_Scroller.Width / 2, m_Scroller.Height / 2), 1.0f, SpriteEffects.None, 1.0f);
 
             batch.End();
 

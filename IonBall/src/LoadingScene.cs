@@ -223,9 +223,9 @@ namespace IonBall
                                                       Stopwatch.Frequency);
 
             // Update the game time based on the last global update time sample.
-            var gameTime = loadStartTime.TotalGameTime + elapsedTime;
+            var totalGameTime = loadStartTime.TotalGameTime + elapsedTime;
 
-            loadStartTime = new GameTime(gameTime, elapsedTime);
+            loadStartTime = new GameTime(totalGameTime, elapsedTime);
             return loadStartTime;
         }
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 
-using MGMedia = Microsoft.Xna.Framework.Media;
 using IonBall.Engine;
 #endregion
 

@@ -115,27 +115,27 @@ namespace IonBall
       /// </summary>
       public void LoadBorderFade(int borderSize)
       {
-         Sprite topLeft = new Sprite(this, Content.Load<Texture2D>("FadeBlock2x2"), 2, 2, 1, 1, Vector2.Zero);
+         Sprite centreBlock = new Sprite(this, Content.Load<Texture2D>("FadeBlock2x2"), 2, 2, 1, 1, Vector2.Zero);
          // The 2x2 block is scaled to cover the area between the borders. For example, on a
          // 480x800 screen with a border of 80, the scale is (240, 320), which gives 480x640.
-         topLeft.Scale = new Vector2(Global.Resolution.X / 2, (Global.Resolution.Y - borderSize*2) / 2);
-         topLeft.Position = new Vector2(0, borderSize);
+         centreBlock.Scale = new Vector2(Global.Resolution.X / 2, (Global.Resolution.Y - borderSize*2) / 2);
+         centreBlock.Position = new Vector2(0, borderSize);
 
          // Width 2 scaled by half the screen width spans the full screen; the height is the border
          // size at a scale of 1.
-         Sprite topRight = new Sprite(this, Content.Load<Texture2D>("FadeBorder"), 2, borderSize, 1, 1, Vector2.Zero);
-         topRight.Scale = new Vector2(Global.Resolution.X / 2, 1);
-         topRight.Position = new Vector2(0, 0);
+         Sprite topBorder = new Sprite(this, Content.Load<Texture2D>("FadeBorder"), 2, borderSize, 1, 1, Vector2.Zero);
+         topBorder.Scale = new Vector2(Global.Resolution.X / 2, 1);
+         topBorder.Position = new Vector2(0, 0);
 
          // The same border texture is flipped vertically so that its fade faces the opposite way
          // at the bottom edge.
-         Sprite bottomLeft = new Sprite(this, Content.Load<Texture2D>("FadeBorder"), 2, borderSize, 1, 1, Vector2.Zero, false, true);
-         bottomLeft.Scale = new Vector2(Global.Resolution.X / 2, 1);
-         bottomLeft.Position = new Vector2(0, Global.Resolution.Y - borderSize);
+         Sprite bottomBorder = new Sprite(this, Content.Load<Texture2D>("FadeBorder"), 2, borderSize, 1, 1, Vector2.Zero, false, true);
+         bottomBorder.Scale = new Vector2(Global.Resolution.X / 2, 1);
+         bottomBorder.Position = new Vector2(0, Global.Resolution.Y - borderSize);
 
-         AddSceneItem(topLeft, 0.1f);
-         AddSceneItem(topRight, 0.1f);
-         AddSceneItem(bottomLeft, 0.1f);
+         AddSceneItem(centreBlock, 0.1f);
+         AddSceneItem(topBorder, 0.1f);
+         AddSceneItem(bottomBorder, 0.1f);
       }
 
       #endregion

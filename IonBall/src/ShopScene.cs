@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using IonBall.Engine;
 
-using MGMedia = Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Input;
 #endregion
 

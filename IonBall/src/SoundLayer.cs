@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
 
-using MGMedia = Microsoft.Xna.Framework.Media;
 #endregion
 
 namespace IonBall

@@ -295,29 +295,29 @@ namespace IonBall
                 float fxLevel = 1;
                 
                 // Volume and settings are applied on every ball touch, whatever item is selected.
-                if (m_Menus[6].SubMenuIndex == 1)
+                if (m_Menus[(int)TitleMenu.AmbienceVolume].SubMenuIndex == 1)
                 {
                     musicLevel = 0.45f;
                 }
-                else if (m_Menus[6].SubMenuIndex == 2)
+                else if (m_Menus[(int)TitleMenu.AmbienceVolume].SubMenuIndex == 2)
                 {
                     musicLevel = 0;
                 }
 
-                if (m_Menus[7].SubMenuIndex == 1)
+                if (m_Menus[(int)TitleMenu.EffectsVolume].SubMenuIndex == 1)
                 {
                     fxLevel = 0.45f;
                 }
-                else if (m_Menus[7].SubMenuIndex == 2)
+                else if (m_Menus[(int)TitleMenu.EffectsVolume].SubMenuIndex == 2)
                 {
                     fxLevel = 0;
                 }
 
                 // Casts assume each sub menu list has the same order as its enum names.
-                Global.GameDifficulty = (global::IonBall.Engine.Difficulty)m_Menus[2].SubMenuIndex;
-                Global.GameControlMethod = (ControlMethod)m_Menus[3].SubMenuIndex;
-                Global.GamePlatformPosition = (global::IonBall.Engine.PlatformPosition)m_Menus[4].SubMenuIndex;
-                Global.GameAssistLevel = (global::IonBall.Engine.AutoAssistLevel)m_Menus[5].SubMenuIndex;
+                Global.GameDifficulty = (global::IonBall.Engine.Difficulty)m_Menus[(int)TitleMenu.Difficulty].SubMenuIndex;
+                Global.GameControlMethod = (ControlMethod)m_Menus[(int)TitleMenu.ControlMethod].SubMenuIndex;
+                Global.GamePlatformPosition = (global::IonBall.Engine.PlatformPosition)m_Menus[(int)TitleMenu.PlatformPosition].SubMenuIndex;
+                Global.GameAssistLevel = (global::IonBall.Engine.AutoAssistLevel)m_Menus[(int)TitleMenu.AutoAssist].SubMenuIndex;
                 
                 AudioManager.SetMasterVolumes(musicLevel, fxLevel);
 

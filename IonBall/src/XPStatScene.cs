@@ -165,7 +165,7 @@ namespace IonBall
             float r = (float)System.Math.Min(1, m_TotalXPTimer / TotalTime);
 
             m_TotalXP.Alpha = r;
-            m_TotalXP.Scale = Vector2.Lerp(new Vector2(4, 4), Vector2.One, r);
+            m_TotalXP.Scale = Vector2.Lerp(new Vector2(TotalScale, TotalScale), Vector2.One, r);
 
             // r is exactly 1 only on the step that reaches TotalTime; after that the outer check
             // stops this block, so the sound plays once.
