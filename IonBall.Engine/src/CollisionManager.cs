@@ -77,9 +77,9 @@ namespace IonBall.Engine
         /// </summary>
         static void EventManager_ObjectMoved(object sender, EventManager.IBEventArgs e)
         {
-            if (((IBObject)e.Sender) is IBMutator)
-                RunMutatorCollisionTest((IBObject)e.Sender as IBMutator);
-            else if (((IBObject)e.Sender) is IBProjectile)
+            if (e.Sender is IBMutator)
+                RunMutatorCollisionTest(e.Sender as IBMutator);
+            else if (e.Sender is IBProjectile)
                 RunProjectileCollisionTest(e.Sender as IBProjectile);
         }
 
@@ -153,7 +153,7 @@ namespace IonBall.Engine
             Vector2 circlePos = objectPosition + circle.Offset;
             Vector2 direction = circlePos - ball.Position;
 
-            float angle = (float)Math.Atan2((double)direction.Y, (double)direction.X) - MathHelper.Pi;
+            float angle = (float)Math.Atan2(direction.Y, direction.X) - MathHelper.Pi;
             ball.Position = new Vector2((circlePos.X + (float)Math.Cos(angle) * (circle.Radius + 1f + (ball.ObjectInfo.CellWidth / 2))),
                                         (circlePos.Y + (float)Math.Sin(angle) * (circle.Radius + 1f + (ball.ObjectInfo.CellWidth / 2))));
         }

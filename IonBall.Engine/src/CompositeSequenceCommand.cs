@@ -115,8 +115,7 @@ namespace IonBall.Engine
             {
                 if (value != IBGlobal.NullPosition)
                 {
-                    float newXPos = IBGlobal.PlayArea.Left + (IBGlobal.PlayArea.Width * value);
-                    m_PositionX = newXPos;
+                    m_PositionX = IBGlobal.PlayArea.Left + (IBGlobal.PlayArea.Width * value);
                 }
                 else
                 {
@@ -137,8 +136,7 @@ namespace IonBall.Engine
             {
                 if (value != IBGlobal.NullPosition)
                 {
-                    float newYPos = IBGlobal.PlayArea.Top + (IBGlobal.PlayArea.Height * value);
-                    m_PositionY = newYPos;
+                    m_PositionY = IBGlobal.PlayArea.Top + (IBGlobal.PlayArea.Height * value);
                 }
                 else
                 {

@@ -26,17 +26,17 @@ namespace IonBall.Engine
 		{
 			bool isBossLevel = false;
 			bossIndex = -1;
-			int testInt = (IBEngine.BaseBossLevel-1);
-			for (int i=0; i < 7; i++)
+			int bossLevel = (IBEngine.BaseBossLevel-1);
+			for (int i=0; i < IBGlobal.Bosses; i++)
 			{
-				if (m_Level == testInt)
+				if (m_Level == bossLevel)
 				{
 					isBossLevel = true;
 					bossIndex = i;
 					break;
 				}
 				
-				testInt += (i + IBEngine.BaseBossLevel);
+				bossLevel += (i + IBEngine.BaseBossLevel);
 			}
 			return isBossLevel;
 		}
@@ -66,7 +66,7 @@ namespace IonBall.Engine
 
             m_XP = 0;
             m_XPLevel = 1;
-            m_XPTarget = 15; // 15 points for level 2
+            m_XPTarget = IBGlobal.BaseXPTarget; // 15 points for level 2
             m_XPPoints = 0;
 
             m_PlatformBounces = 0;

@@ -199,7 +199,7 @@ namespace IonBall.Engine
 		internal void DoCollision(EventManager.BallCollisionEventArgs e)
 		{
 			m_LastVelocity = m_Velocity;
-			float ballTop = Position.Y + (this.ObjectInfo.CellHeight / 2);
+			float ballBottom = Position.Y + (this.ObjectInfo.CellHeight / 2);
 			
 			if (e.XCollision)
 			{
@@ -236,9 +236,9 @@ namespace IonBall.Engine
 				{
 					// Need to check collision on bottom of platform
 					float collidedTop = (e.CollidedWith.Position.Y - (float)(e.CollidedWith.ObjectInfo.CellHeight / 2));
-					// Only bounces when the ball top is above the platform centre line, so a ball
+					// Only bounces when the ball bottom is above the platform centre line, so a ball
 					// already past the paddle is not thrown back up.
-					validCollision = (ballTop < collidedTop + (float)(e.CollidedWith.ObjectInfo.CellHeight / 2));
+					validCollision = (ballBottom < collidedTop + (float)(e.CollidedWith.ObjectInfo.CellHeight / 2));
 				}
 				else if (e.CollidedWith is IBBrick)
 				{

@@ -356,7 +356,7 @@ namespace IonBall.Engine
             string projTexture = projectileTexture == string.Empty ? part.ProjectileTextureKey : projectileTexture;
 
             // calculate the position for the projectile to be fired from
-            float angle = (float)MathHelper.ToRadians(MathHelper.ToDegrees(part.Rotation) + part.WeaponRotationOffset);            
+            float angle = MathHelper.ToRadians(MathHelper.ToDegrees(part.Rotation) + part.WeaponRotationOffset);            
             // The projectile starts WeaponProjection units out from the part centre along the
             // firing angle.
             Vector2 projectVector = new Vector2((float)Math.Cos(angle) * part.WeaponProjection, (float)Math.Sin(angle) * part.WeaponProjection);
@@ -377,7 +377,7 @@ namespace IonBall.Engine
             CompositeObjectPartData part = m_PartDatas[m_CurrentPartKey];
 
             // calculate the position for the projectile to be fired from            
-            float angle = (float)MathHelper.ToRadians(MathHelper.ToDegrees(rot) + part.WeaponRotationOffset);
+            float angle = MathHelper.ToRadians(MathHelper.ToDegrees(rot) + part.WeaponRotationOffset);
             Vector2 projectVector = new Vector2((float)Math.Cos(angle) * part.WeaponProjection, (float)Math.Sin(angle) * part.WeaponProjection);
             Vector2 projectPos = part.Position + projectVector;
 

@@ -140,8 +140,8 @@ namespace IonBall.Engine
 
             float x, y;
             // Warp slots sit on a grid 8 cells wide, e.g. index 11 is column 3, row 1.
-            x = ObjectInfo.CellWidth * (index % 8);
-            y = ObjectInfo.CellHeight * (index / 8);
+            x = ObjectInfo.CellWidth * (index % IBGlobal.BrickGridWidth);
+            y = ObjectInfo.CellHeight * (index / IBGlobal.BrickGridWidth);
 
             position = IBGlobal.BricksOffset + new Vector2(x, y);
             LastPosition = position;

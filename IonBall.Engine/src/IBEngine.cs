@@ -94,9 +94,9 @@ namespace IonBall.Engine
                         m_BossHitPoints = new int[] { 2, 4, 4, 5, 5, 7, 8 };
                         // Speeds are given per frame and scaled by 60 to make them per second. For
                         // example, beginner normal speed is 7 * 0.65 * 60 = 273 on each axis.
-                        IBGlobal.BallSpeedSlow = new Vector2(4.0f * speedScale, 4.0f * speedScale) * 60.0f;
-                        IBGlobal.BallSpeedNormal = new Vector2(7.0f * speedScale, 7.0f * speedScale) * 60.0f;
-                        IBGlobal.BallSpeedFast = new Vector2(12.0f * speedScale, 12.0f * speedScale) * 60.0f;
+                        IBGlobal.BallSpeedSlow = new Vector2(4.0f * speedScale, 4.0f * speedScale) * IBGlobal.TargetFPS;
+                        IBGlobal.BallSpeedNormal = new Vector2(7.0f * speedScale, 7.0f * speedScale) * IBGlobal.TargetFPS;
+                        IBGlobal.BallSpeedFast = new Vector2(12.0f * speedScale, 12.0f * speedScale) * IBGlobal.TargetFPS;
                         break;
                     }
                 case Difficulty.experienced:
@@ -105,9 +105,9 @@ namespace IonBall.Engine
                         IBGlobal.BasePlatformShields = 2;
                         IBGlobal.BaseLives = 5;
                         m_BossHitPoints = new int[] { 4, 6, 6, 9, 9, 12, 12 };
-                        IBGlobal.BallSpeedSlow = new Vector2(4.0f * speedScale, 5.0f * speedScale) * 60.0f;
-                        IBGlobal.BallSpeedNormal = new Vector2(7.0f * speedScale, 8.0f * speedScale) * 60.0f;
-                        IBGlobal.BallSpeedFast = new Vector2(12.0f * speedScale, 13.0f * speedScale) * 60.0f;
+                        IBGlobal.BallSpeedSlow = new Vector2(4.0f * speedScale, 5.0f * speedScale) * IBGlobal.TargetFPS;
+                        IBGlobal.BallSpeedNormal = new Vector2(7.0f * speedScale, 8.0f * speedScale) * IBGlobal.TargetFPS;
+                        IBGlobal.BallSpeedFast = new Vector2(12.0f * speedScale, 13.0f * speedScale) * IBGlobal.TargetFPS;
                         break;
                     }
                 case Difficulty.veteran:
@@ -116,15 +116,15 @@ namespace IonBall.Engine
                         IBGlobal.BasePlatformShields = 1;
                         IBGlobal.BaseLives = 3;
                         m_BossHitPoints = new int[] { 5, 7, 8, 10, 12, 14, 18 };
-                        IBGlobal.BallSpeedSlow = new Vector2(4.0f * speedScale, 6.0f * speedScale) * 60.0f;
-                        IBGlobal.BallSpeedNormal = new Vector2(7.0f * speedScale, 9.5f * speedScale) * 60.0f;
-                        IBGlobal.BallSpeedFast = new Vector2(12.0f * speedScale, 14.5f * speedScale) * 60.0f;
+                        IBGlobal.BallSpeedSlow = new Vector2(4.0f * speedScale, 6.0f * speedScale) * IBGlobal.TargetFPS;
+                        IBGlobal.BallSpeedNormal = new Vector2(7.0f * speedScale, 9.5f * speedScale) * IBGlobal.TargetFPS;
+                        IBGlobal.BallSpeedFast = new Vector2(12.0f * speedScale, 14.5f * speedScale) * IBGlobal.TargetFPS;
                         break;
                     }
             }
 
-            m_Balls = new List<IBObject>(3);
-            m_Projectiles = new List<IBObject>(20);
+            m_Balls = new List<IBObject>(IBGlobal.MaxBalls);
+            m_Projectiles = new List<IBObject>(IBGlobal.MaxProjectiles);
         }
 
         #endregion
@@ -200,7 +200,7 @@ namespace IonBall.Engine
             // The fraction of breakable bricks still standing, capped at 1. DestroyAllBricks sets
             // m_BricksLeft to 0, so after a clear this reads 0. If m_BrickLevelTotal is 0 the
             // result is NaN, not an exception.
-            get { return (float)Math.Min(1.0f, (float)m_BricksLeft / (float)m_BrickLevelTotal); }
+            get { return Math.Min(1.0f, (float)m_BricksLeft / (float)m_BrickLevelTotal); }
         }
         public float XPUnit
         {
@@ -223,11 +223,11 @@ namespace IonBall.Engine
             // The ratio is capped at 4 and cast to int before the * 25, so the result steps in 25s
             // from 0 to 100. With 9 platform bounces and 4 wall bounces, 9/4 = 2.25, giving 2 * 25
             // = 50. The Max(1, ...) stops a divide by zero when there were no wall bounces.
-            get { return (int)Math.Min(4.0f, ((float)GameInfo.PlatformBounces / (float)Math.Max(1.0f, (float)GameInfo.WallBounces))) * 25; }
+            get { return (int)Math.Min(4.0f, ((float)GameInfo.PlatformBounces / Math.Max(1.0f, (float)GameInfo.WallBounces))) * IBGlobal.BaseSkillXP; }
         }
         public int PerfectRoundXP
         {
-            get { return GameInfo.PerfectRound ? 100 : 0; }
+            get { return GameInfo.PerfectRound ? IBGlobal.BasePerfectRoundXP : 0; }
         }
         public float LevelUnitValue
         {
@@ -235,17 +235,16 @@ namespace IonBall.Engine
             {
                 int level = GameInfo.Level;
                 // Goes from 1 at level 1 down by 1/35 per level, so level 35 gives about 0.029.
-                // The 35 must match TotalLevels.
-                return 1 - ((level - 1) / (float)35);
+                return 1 - ((level - 1) / (float)IBGlobal.TotalLevels);
             }
         }
         public static int TotalLevels
         {
-            get { return 35; }
+            get { return IBGlobal.TotalLevels; }
         }
         public static int BaseBossLevel
         {
-            get { return 3; }
+            get { return IBGlobal.BaseBossLevel; }
         }
 
         #endregion
@@ -721,11 +720,11 @@ namespace IonBall.Engine
 
             if (GameInfo.BossLevel == true)
             {
-                m_LevelXP = 250;
+                m_LevelXP = IBGlobal.BaseBossLevelXP;
             }
             else
             {
-                m_LevelXP = 100;
+                m_LevelXP = IBGlobal.BaseLevelXP;
             }
 
             // The base XP is 100 for a normal level or 250 for a boss level, plus skill and
@@ -872,8 +871,8 @@ namespace IonBall.Engine
             m_Platform = platform;
 
             // Balls
-            List<IBObject> balls = new List<IBObject>(3);
-            for (int i = 0; i < 3; i++)
+            List<IBObject> balls = new List<IBObject>(IBGlobal.MaxBalls);
+            for (int i = 0; i < IBGlobal.MaxBalls; i++)
             {
                 IBBall b = new IBBall(m_Platform);
                 balls.Add(b);
@@ -881,9 +880,9 @@ namespace IonBall.Engine
 
             // Bricks
             List<IBObject> bricks = new List<IBObject>(64);
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < IBGlobal.BrickGridHeight; i++)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < IBGlobal.BrickGridWidth; j++)
                 {
                     IBBrick b = new IBBrick();
                     bricks.Add(b);
@@ -905,9 +904,9 @@ namespace IonBall.Engine
                     hazards.Add(h);
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < IBGlobal.BrickGridHeight; i++)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < IBGlobal.BrickGridWidth; j++)
                     {
                         IBMutator m = new IBMutator();
                         mutators.Add(m);
@@ -918,8 +917,8 @@ namespace IonBall.Engine
             }
 
             // Projectiles
-            List<IBObject> projectiles = new List<IBObject>(20);
-            for (int i = 0; i < 20; i++)
+            List<IBObject> projectiles = new List<IBObject>(IBGlobal.MaxProjectiles);
+            for (int i = 0; i < IBGlobal.MaxProjectiles; i++)
             {
                 var p = new IBProjectile();
                 projectiles.Add(p);
@@ -937,9 +936,9 @@ namespace IonBall.Engine
         private List<IBObject> CreateBosses()
         {
             // List of bosses
-            List<IBObject> boss = new List<IBObject>(7);
+            List<IBObject> boss = new List<IBObject>(IBGlobal.Bosses);
 
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < IBGlobal.Bosses; i++)
             {
                 // Each boss i uses BossTextureKeys[i] and m_BossHitPoints[i]. All three arrays
                 // must keep 7 entries in the same order.
@@ -1125,8 +1124,8 @@ namespace IonBall.Engine
             for (int i = 0; i < bricks.Count; i++)
             {
                 // This is the row-major layout of the 8x8 grid. Index 19 maps to column 3, row 2.
-                int positionX = i % 8;
-                int positionY = i / 8;
+                int positionX = i % IBGlobal.BrickGridWidth;
+                int positionY = i / IBGlobal.BrickGridWidth;
 
                 // An empty or null map cell means the slot is unused. A name not listed below
                 // becomes a Standard brick with that name passed on as its key.
@@ -1184,8 +1183,8 @@ namespace IonBall.Engine
                 }
 
                 ObjectInfo brickInfo = bricks[i].ObjectInfo;
-                float placeX = (brickInfo.CellWidth * (i % 8));
-                float placeY = (bricks[i].ObjectInfo.CellHeight * (i / 8));
+                float placeX = (brickInfo.CellWidth * (i % IBGlobal.BrickGridWidth));
+                float placeY = (bricks[i].ObjectInfo.CellHeight * (i / IBGlobal.BrickGridWidth));
                 bricks[i].Position = IBGlobal.BricksOffset + new Vector2(placeX, placeY);
             }
             // m_BrickLevelTotal is one more than the breakable bricks, so LevelProgressUnit starts
@@ -1308,8 +1307,8 @@ namespace IonBall.Engine
             {
                 var mutator = mutators[i] as IBMutator;
                 ObjectInfo mutInfo = mutator.ObjectInfo;
-                float placeX = (mutInfo.CellWidth * (i % 8));
-                float placeY = (mutator.ObjectInfo.CellHeight * (i / 8));
+                float placeX = (mutInfo.CellWidth * (i % IBGlobal.BrickGridWidth));
+                float placeY = (mutator.ObjectInfo.CellHeight * (i / IBGlobal.BrickGridWidth));
                 mutator.SetBasePosition(m_GameObjects[GameObjectType.Brick][i].Position);
                 mutator.Reset(false);
             }
@@ -1362,7 +1361,7 @@ namespace IonBall.Engine
                         string levelName = reader.GetAttribute("name");
                         // The map is 8x8, indexed [x, y]. A position attribute outside 0-7 will
                         // throw.
-                        string[,] map = new string[8, 8];
+                        string[,] map = new string[IBGlobal.BrickGridWidth, IBGlobal.BrickGridHeight];
                         var innerReader = reader.ReadSubtree();
                         bool xmlChanged = false;
                         int x = 0;

@@ -159,7 +159,7 @@ namespace IonBall.Engine
             m_MoveLength = Math.Abs(targetX - position.X);
 
             // set current move elapsed
-            m_MoveTime = 0.35 * (m_MoveLength / IBGlobal.PlayArea.Width);
+            m_MoveTime = IBGlobal.PlatformMoveTime * (m_MoveLength / IBGlobal.PlayArea.Width);
             m_MoveElapsed = 0.0;
 
             // set start pos

@@ -119,7 +119,7 @@ namespace IonBall.Engine
         {
             // Fix X
             float relativeX = position.X - platform.Position.X;
-            float percent = (float)Math.Abs(relativeX) / (platform.ObjectInfo.CellWidth / 2);
+            float percent = Math.Abs(relativeX) / (platform.ObjectInfo.CellWidth / 2);
             m_Velocity.X = (0.125f + (1.125f * percent)) * IBGlobal.BallSpeedFast.X * Math.Sign(relativeX);
 
             // A speed that is near zero is replaced by a small random one. A dead-centre hit gives

@@ -56,8 +56,7 @@ namespace IonBall.Engine
 			outPoint.X = (float)(sub.X * Math.Cos(rotation) - sub.Y * Math.Sin(rotation));
 			outPoint.Y = (float)(sub.X * Math.Sin(rotation) + sub.Y * Math.Cos(rotation));
 
-			Vector2 result = origin + outPoint;
-			return result;
+			return origin + outPoint;
 		}
 	}
 }

@@ -110,13 +110,13 @@ namespace IonBall.Engine
             {
                 int[] chainReactionPercent = { 0, 30, 50, 75, 100 };
                 // Stored as percentages, so level 2 gives 25, which is shown as "25.0% growth".
-                float[] airActivationModifier = { 0.0f, 0.125f * 100, 0.25f * 100, 0.375f * 100, 0.5f * 100 };
+                float[] growPercent = { 0.0f, 0.125f * 100, 0.25f * 100, 0.375f * 100, 0.5f * 100 };
                 // Stored as fractions, which ModificationDescription multiplies by 100. For
                 // example, 0.12 is shown as 12%.
                 float[] forceBallModifier = { 0.0f, 0.05f, 0.12f, 0.22f, 0.38f };
                 float[] times = { 1.0f, 1.25f, 1.6f, 2.0f, 2.5f };
                 int[] shieldModifier = { 0, 1, 2, 4, 6 };
-                int[] ammo = { 1, 2, 3, 5, 7 };
+                int[] hitPower = { 1, 2, 3, 5, 7 };
                 int[] ionBallPercent = { 0, 15, 28, 42, 60 };
                 int[] secondChancePercent = { 0, 5, 10, 15, 25 };
                 // Stored as a multiplier, and the description shows the part above 1. For example,
@@ -126,23 +126,23 @@ namespace IonBall.Engine
                 switch (m_UpgradeType)
                 {
                     case UpgradeType.ChainReaction:
-                        return chainReactionPercent[(int)m_Level];
+                        return chainReactionPercent[m_Level];
                     case UpgradeType.Grow:
-                        return airActivationModifier[(int)m_Level];
+                        return growPercent[m_Level];
                     case UpgradeType.ForceProjection:
-                        return forceBallModifier[(int)m_Level];
+                        return forceBallModifier[m_Level];
                     case UpgradeType.MutatorEnhancer:
-                        return times[(int)m_Level];
+                        return times[m_Level];
                     case UpgradeType.ShieldEnhancer:
-                        return shieldModifier[(int)m_Level];
+                        return shieldModifier[m_Level];
                     case UpgradeType.Power:
-                        return ammo[(int)m_Level];
+                        return hitPower[m_Level];
                     case UpgradeType.IonBall:
-                        return ionBallPercent[(int)m_Level];
+                        return ionBallPercent[m_Level];
                     case UpgradeType.SecondChance:
-                        return secondChancePercent[(int)m_Level];
+                        return secondChancePercent[m_Level];
                     case UpgradeType.XPMultiplier:
-                        return XPMultipliers[(int)m_Level];
+                        return XPMultipliers[m_Level];
                 }
                 return 0.0f;
             }
