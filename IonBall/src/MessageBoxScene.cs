@@ -29,7 +29,7 @@ namespace IonBall
                 throw new Exception("MessageBoxScene 'buttonTexts' should be a value between 1 and 2");
             }
 
-            int t_ButtonHeight = 315;
+            int buttonY = 315;
 
             m_Message = new SpriteText(
                 this, Manager.Fonts[SceneFont.MenuFont_Main], message, true, 
@@ -38,18 +38,18 @@ namespace IonBall
 
             m_ButtonTexts[0] = new SpriteText(
                 this, Manager.Fonts[SceneFont.MenuFont_Main], buttonTexts[0], true, 
-                new Vector2 (Global.Resolution.X / 2, t_ButtonHeight), 0, new Vector2 (1.5f, 1.5f));
+                new Vector2 (Global.Resolution.X / 2, buttonY), 0, new Vector2 (1.5f, 1.5f));
             AddSceneItem(m_ButtonTexts[0], 0.3f);
 
             // With two buttons, the first moves 120 pixels left of centre and the second sits 120
             // pixels right.
             if (buttonTexts.Length == 2)
             {
-                m_ButtonTexts[0].Position = new Vector2(Global.Resolution.X / 2 - 120, t_ButtonHeight);
+                m_ButtonTexts[0].Position = new Vector2(Global.Resolution.X / 2 - 120, buttonY);
 
                 m_ButtonTexts[1] = new SpriteText(
                     this, Manager.Fonts[SceneFont.MenuFont_Main], buttonTexts[1], true, 
-                    new Vector2(Global.Resolution.X / 2 + 120, t_ButtonHeight), 0, new Vector2(1.5f, 1.5f));
+                    new Vector2(Global.Resolution.X / 2 + 120, buttonY), 0, new Vector2(1.5f, 1.5f));
                 AddSceneItem(m_ButtonTexts[1], 0.3f);
             }            
         }
